@@ -1,0 +1,23 @@
+using System;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+
+namespace TrayIcons;
+
+/// <summary>
+/// Carries the screen point at which a hint was asked to appear.
+/// </summary>
+public class PointEventArgs:EventArgs{
+	public PointEventArgs(Point location)
+	{
+		this.location = location;
+	}
+
+	private Point location;
+	
+	[SpecialName]
+	public Point GetLocation()
+	{
+		return location;
+	}
+}
