@@ -8,7 +8,7 @@ dotnet build VallaVio.sln -c Release -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 run=$(mktemp -d)
 trap 'rm -rf "$run"' EXIT
-export HOME="$run/home" MONO_REGISTRY_PATH="$run/machine"
+export HOME="$run/home" MONO_REGISTRY_PATH="$run/machine" PATH="$PWD/stubs/notepad:$PATH"
 mkdir -p "$HOME" "$MONO_REGISTRY_PATH"
 set +e
 xvfb-run -a mono "$runner" tests/VallaVio.Tests/bin/Release/net48/VallaVio.Tests.dll -noshadow -noappdomain -parallel none 2>&1 | tee "$run/out.txt"
