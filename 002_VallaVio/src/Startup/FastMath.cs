@@ -30,10 +30,10 @@ namespace Startup
 		public static float FastExp2(float x)
 		{
 			FloatBits u;
-			u.Bits = 0;
-			u.Value = x;
-			var tmp = u.Bits * 3.6076077e-08f - 38.41642f;
-			return tmp;
+			// The inverse of FastLog2: x + 126.94 scaled by 2^23 becomes the float's bit pattern.
+			u.Value = 0;
+			u.Bits = (int)((x + 126.942696f) * 8388608f);
+			return u.Value;
 		}
 	}
 }

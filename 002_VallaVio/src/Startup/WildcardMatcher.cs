@@ -24,7 +24,7 @@ namespace Startup
             // exactly one character.
             for (; ixMask < mask.Length; ixFile++, ixMask++)
             {
-                if (ixFile >= fileName.Length)
+                if (ixFile >= fileName.Length && mask[ixMask] != '*')
                     return false;
 
                 switch (mask[ixMask])

@@ -552,7 +552,7 @@ public class TrayIcon : Component
         {
             if (hintWindow != null)
             {
-                hintWindow.a();
+                hintWindow.Hide();
             }
         }
     }
@@ -797,7 +797,7 @@ public class TrayIcon : Component
             var args = new HintMeasureEventArgs(size, renderer);
             handler(this, args);
             // A handler may change the size; the margins are added afterwards by the caller.
-            size = args.a();
+            size = args.Size;
         }
     }
 
@@ -1286,7 +1286,7 @@ public class TrayIcon : Component
 
         protected override void OnPaint(Graphics graphics, Size size)
         {
-            using (var background = new SolidBrush(B()))
+            using (var background = new SolidBrush(BackgroundColor))
             {
                 graphics.FillRectangle(background, 0, 0, size.Width, size.Height);
             }
@@ -1331,7 +1331,7 @@ public class TrayIcon : Component
         /// Measures the text, adds a 4 px margin on each side, and places the hint above the anchor
         /// point, kept inside the working area of the screen holding that point.
         /// </summary>
-        protected override void CalculatePosition(ref Point location, out Size size)
+        protected override void PositionAt(ref Point location, out Size size)
         {
             var text = string.IsNullOrEmpty(owner.hintText) ? owner.iconText : owner.hintText;
 
