@@ -27,7 +27,7 @@ namespace VallaVio.Registerer
 
       // The "flags" attribute is required: int.Parse throws on a missing or non-numeric value, and
       // the caller reports that as a parsing error.
-      ApplyExecutableData((ExecutableFlags)int.Parse(root.GetAttribute("flags")), LoadResource(root["defaultIcon"]), LoadString(root["friendlyAppName"]), LoadResource(root["taskbarGroupIcon"]), root.GetAttribute("pathEx"));
+      ApplyExecutableData((ExecutableFlags)int.Parse(root.GetAttribute("flags")), LoadResource(root["defaultIcon"]), LoadString(root["friendlyAppName"]), LoadResource(root["taskbarGroupIcon"]), root.GetAttribute("pathExt"));
 
       // Elements are handled in document order, so a client's protocols and capabilities can only
       // name progIds that appear before that client.

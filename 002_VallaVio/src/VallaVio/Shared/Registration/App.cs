@@ -123,9 +123,9 @@ namespace VallaVio.Shared.Registration
       if (TaskbarGroupIcon != null)
         res.AppendChild(TaskbarGroupIcon.Save("taskbarGroupIcon"));
 
-      // pathEx is written only when it has non-whitespace text.
+      // pathExt is written only when it has non-whitespace text.
       if(!string.IsNullOrWhiteSpace(PathExtensions))
-        res.AddAttribute("pathEx", PathExtensions);
+        res.AddAttribute("pathExt", PathExtensions);
 
       foreach (ProgId progId in ProgIds)
         res.AppendChild(progId.Save("progId"));
