@@ -116,6 +116,11 @@ namespace VallaVio.Registerer
         // External entities and DTDs are not resolved while the file loads.
         doc.XmlResolver = null;
         doc.Load(dataFilePath);
+        if (doc.DocumentElement.HasAttribute("version"))
+        {
+          VallaVio.Shared.FileAssociations.RegisterApplication(new VallaVio.Shared.ExtensionParams(doc));
+          return ExitCode.Success;
+        }
         ModelLoader loader = new ModelLoader();
         loader.Load(doc.DocumentElement);
         res = loader.Result;
