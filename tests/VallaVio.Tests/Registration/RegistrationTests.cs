@@ -1,7 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using Microsoft.Win32;
+using System.Linq;
+using System.Xml.Linq;
 using VallaVio.NanoXml;
 using VallaVio.Shared;
 using VallaVio.Shared.Registration;
@@ -69,11 +70,18 @@ namespace VallaVio.Tests.Registration
       }
     }
 
-    // The helper writes from its own process: keys are opened afresh for each read.
-    static object Value(RegistryKey root, string key, string name)
+    // Mono keeps the keys this process has open in memory (ProgramTests leaves some open), so what
+    // the helper wrote is read from the emulated registry's files: a folder a key, names in lower
+    // case, values in values.xml.
+    static readonly string Hkcu = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser");
+    static readonly string Machine = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+
+    static string KeyPath(string root, string key) => Path.Combine(root, key.ToLowerInvariant().Replace('\\', '/'));
+
+    static string Value(string root, string key, string name)
     {
-      using (RegistryKey k = root.OpenSubKey(key))
-        return k?.GetValue(name);
+      string file = Path.Combine(KeyPath(root, key), "values.xml");
+      return File.Exists(file) ? XDocument.Load(file).Root.Elements("value").FirstOrDefault(v => (string)v.Attribute("name") == name)?.Value : null;
     }
 
     [Fact]
@@ -83,21 +91,20 @@ namespace VallaVio.Tests.Registration
 
       Assert.Contains("[win32-stub] SHChangeNotify event=0x08000000", RunInHost(nameof(Register)));
 
-      RegistryKey hkcu = Registry.CurrentUser;
-      Assert.Equal("RegTest.Doc", Value(hkcu, @"Software\Classes\.rtd", ""));
-      Assert.Equal("application/x-rtd", Value(hkcu, @"Software\Classes\.rtd\Content Type", ""));
-      Assert.Equal("/opt/regtest/RegTest.exe,1", Value(hkcu, @"Software\Classes\RegTest.Doc\DefaultIcon", ""));
-      Assert.Equal("\"/opt/regtest/RegTest.exe\" \"%1\"", Value(hkcu, @"Software\Classes\RegTest.Link\shell\open\command", ""));
-      Assert.Equal("", Value(hkcu, @"Software\Classes\regtest", "URL Protocol"));
-      Assert.Equal("/opt/regtest/bin", Value(hkcu, @"Software\Microsoft\Windows\CurrentVersion\App Paths\RegTest.exe", "Path"));
-      Assert.Equal("RegTest.Doc", Value(hkcu, @"Software\Clients\Media\RegTest\Capabilities\FileAssociations", ".rtd"));
-      Assert.Equal(@"Software\Clients\Media\RegTest\Capabilities", Value(hkcu, @"Software\RegisteredApplications", "RegTest"));
+      Assert.Equal("RegTest.Doc", Value(Hkcu, @"Software\Classes\.rtd", ""));
+      Assert.Equal("application/x-rtd", Value(Hkcu, @"Software\Classes\.rtd\Content Type", ""));
+      Assert.Equal("/opt/regtest/RegTest.exe,1", Value(Hkcu, @"Software\Classes\RegTest.Doc\DefaultIcon", ""));
+      Assert.Equal("\"/opt/regtest/RegTest.exe\" \"%1\"", Value(Hkcu, @"Software\Classes\RegTest.Link\shell\open\command", ""));
+      Assert.Equal("", Value(Hkcu, @"Software\Classes\regtest", "URL Protocol"));
+      Assert.Equal("/opt/regtest/bin", Value(Hkcu, @"Software\Microsoft\Windows\CurrentVersion\App Paths\RegTest.exe", "Path"));
+      Assert.Equal("RegTest.Doc", Value(Hkcu, @"Software\Clients\Media\RegTest\Capabilities\FileAssociations", ".rtd"));
+      Assert.Equal(@"Software\Clients\Media\RegTest\Capabilities", Value(Hkcu, @"Software\RegisteredApplications", "RegTest"));
 
       RunInHost(nameof(Unregister));
 
-      Assert.Null(hkcu.OpenSubKey(@"Software\Classes\RegTest.Doc"));
-      Assert.Null(hkcu.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\App Paths\RegTest.exe"));
-      Assert.Null(Value(hkcu, @"Software\RegisteredApplications", "RegTest"));
+      Assert.False(Directory.Exists(KeyPath(Hkcu, @"Software\Classes\RegTest.Doc")));
+      Assert.False(Directory.Exists(KeyPath(Hkcu, @"Software\Microsoft\Windows\CurrentVersion\App Paths\RegTest.exe")));
+      Assert.Null(Value(Hkcu, @"Software\RegisteredApplications", "RegTest"));
     }
 
     [Fact]
@@ -107,12 +114,12 @@ namespace VallaVio.Tests.Registration
 
       RunInHost(nameof(RegisterOldFormat));
 
-      RegistryKey hklm = Registry.LocalMachine;
+      string hklm = Path.Combine(Machine, "LocalMachine");
       Assert.Equal("Old Format Test", Value(hklm, @"Software\VallaVioTest\OldTest\Capabilities", "ApplicationDescription"));
       Assert.Equal("OldTest.Doc", Value(hklm, @"Software\VallaVioTest\OldTest\Capabilities\FileAssociations", ".otd"));
       Assert.Equal("OldTest.Link", Value(hklm, @"Software\VallaVioTest\OldTest\Capabilities\UrlAssociations", "oldtest"));
       Assert.Equal(@"Software\VallaVioTest\OldTest\Capabilities", Value(hklm, @"Software\RegisteredApplications", "OldTest"));
-      Assert.Equal("VallaVio Test Company", Value(Registry.ClassesRoot, @"OldTest.Link\Application", "ApplicationCompany"));
+      Assert.Equal("VallaVio Test Company", Value(Path.Combine(Machine, "ClassesRoot"), @"OldTest.Link\Application", "ApplicationCompany"));
     }
 
     [Fact]
