@@ -29,7 +29,11 @@ namespace VallaVio.Tests.Registerer
 
     static int Run(params string[] args) => VallaVio.Registerer.Program.Main(args);
 
-    static object Value(string key, string name) => Registry.CurrentUser.OpenSubKey(key)?.GetValue(name);
+    static object Value(string key, string name)
+    {
+      using (RegistryKey k = Registry.CurrentUser.OpenSubKey(key))
+        return k?.GetValue(name);
+    }
 
     [Fact]
     public void WritesTheRegistrationUnderCurrentUser()
