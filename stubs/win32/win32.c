@@ -92,3 +92,35 @@ int ChangeWindowMessageFilter(uint32_t message, uint32_t flag)
   record(line);
   return 1;
 }
+
+/* Appends the UTF-16 text (at most `units` code units, up to a NUL) to line, non-ASCII as '?'. */
+static int append_utf16(char *line, int n, int size, const uint16_t *text, size_t units)
+{
+  for (size_t i = 0; text && i < units && text[i] && n < size - 2; i++)
+    line[n++] = text[i] < 0x80 ? (char)text[i] : '?';
+  line[n] = 0;
+  return n;
+}
+
+/* user32: LRESULT SendMessage(HWND, UINT, WPARAM, LPARAM). Records the message; the text of
+   WM_COPYDATA (a COPYDATASTRUCT) and of EM_SETCUEBANNER (a wide string) is recorded too. */
+intptr_t SendMessage(void *window, uint32_t message, uintptr_t wParam, uintptr_t lParam)
+{
+  char line[640];
+  int n = snprintf(line, sizeof line, "SendMessage %p message=0x%04X ", window, message);
+  if (message == 0x004A && lParam) /* WM_COPYDATA */
+  {
+    const struct { uintptr_t data; int32_t size; const uint16_t *text; } *copy = (const void *)lParam;
+    n += snprintf(line + n, sizeof line - n, "data=0x%lX text=\"", (unsigned long)copy->data);
+    n = append_utf16(line, n, (int)sizeof line - 1, copy->text, (size_t)copy->size / 2);
+    snprintf(line + n, sizeof line - n, "\"");
+  }
+  else if (message == 0x1501) /* EM_SETCUEBANNER */
+  {
+    n += snprintf(line + n, sizeof line - n, "cue=\"");
+    n = append_utf16(line, n, (int)sizeof line - 1, (const uint16_t *)lParam, 256);
+    snprintf(line + n, sizeof line - n, "\"");
+  }
+  record(line);
+  return 0;
+}
