@@ -907,9 +907,9 @@ namespace VallaVio.Shared.Controls
     }
 
     /// <summary>
-    /// Rows are drawn as wide as all columns together, not the cached width. Rows fully outside the
-    /// client are skipped. Selection and hover marks are hidden while a drag is hovering, so only
-    /// the drop indicator shows.
+    /// Rows are drawn as wide as all columns together, not the cached width, which is kept only when
+    /// there are no columns. Rows fully outside the client are skipped. Selection and hover marks
+    /// are hidden while a drag is hovering, so only the drop indicator shows.
     /// </summary>
     protected override void OnPaint(PaintEventArgs e)
     {
@@ -927,8 +927,9 @@ namespace VallaVio.Shared.Controls
         if (item.Item != null)
         {
           var itemRectangle = item.ToRectangle(AutoScrollPosition.X, AutoScrollPosition.Y);
-          // They can have different width
-          itemRectangle.Width = width;
+          // They can have different width; with no columns the row keeps its cached width
+          if (columns.Count > 0)
+            itemRectangle.Width = width;
 
           // skip invisible
           if (itemRectangle.Bottom < 0 || itemRectangle.Y > clientY)
@@ -953,7 +954,8 @@ namespace VallaVio.Shared.Controls
         {
           var groupRectangle = positionCache[i].ToRectangle(AutoScrollPosition.X, AutoScrollPosition.Y);
           // They can have different width
-          groupRectangle.Width = width;
+          if (columns.Count > 0)
+            groupRectangle.Width = width;
           item.Group.DrawGroupHeader(e.Graphics, groupRectangle);
         }
       }
@@ -1248,8 +1250,8 @@ namespace VallaVio.Shared.Controls
             return true;
 
           case Keys.Down:
-            // With no selection, Down starts from y 0 and selects the first row below it.
-            int itemLowerY = position == null ? 0 : position.Y;
+            // With no selection, Down starts just above y 0, so a first row at y 0 is selected.
+            int itemLowerY = position == null ? -1 : position.Y;
             position = GetLowerObject(itemLowerY);
             if (position != null)
               SelectedIndex = position.ItemIndex;
