@@ -526,6 +526,11 @@ namespace VallaVio.Shared.Controls
       if (action != ItemChangeAction.ColumnAutosizeChanged)
         RearrangeContent(sender as BrokenListItem);
 
+      // Inserts and removals renumber the items, so a selected item still in the list keeps the
+      // selection under its new index.
+      if (selectedItem != null && items.Contains(selectedItem))
+        selectedIndex = selectedItem.Index;
+
       // When the selected item was removed, the index is kept if it is still in range, which
       // selects the item that moved into that slot. Otherwise it steps back one. Example: 5 items
       // with index 4 selected and removed gives count 4, so index 3.
