@@ -526,6 +526,11 @@ namespace VallaVio.Shared.Controls
       if (action != ItemChangeAction.ColumnAutosizeChanged)
         RearrangeContent(sender as BrokenListItem);
 
+      // Inserts and removals renumber the items, so a selected item still in the list keeps the
+      // selection under its new index.
+      if (selectedItem != null && items.Contains(selectedItem))
+        selectedIndex = selectedItem.Index;
+
       // When the selected item was removed, the index is kept if it is still in range, which
       // selects the item that moved into that slot. Otherwise it steps back one. Example: 5 items
       // with index 4 selected and removed gives count 4, so index 3.
@@ -907,9 +912,9 @@ namespace VallaVio.Shared.Controls
     }
 
     /// <summary>
-    /// Rows are drawn as wide as all columns together, not the cached width. Rows fully outside the
-    /// client are skipped. Selection and hover marks are hidden while a drag is hovering, so only
-    /// the drop indicator shows.
+    /// Rows are drawn as wide as all columns together, not the cached width, which is kept only when
+    /// there are no columns. Rows fully outside the client are skipped. Selection and hover marks
+    /// are hidden while a drag is hovering, so only the drop indicator shows.
     /// </summary>
     protected override void OnPaint(PaintEventArgs e)
     {
@@ -927,8 +932,9 @@ namespace VallaVio.Shared.Controls
         if (item.Item != null)
         {
           var itemRectangle = item.ToRectangle(AutoScrollPosition.X, AutoScrollPosition.Y);
-          // They can have different width
-          itemRectangle.Width = width;
+          // They can have different width; with no columns the row keeps its cached width
+          if (columns.Count > 0)
+            itemRectangle.Width = width;
 
           // skip invisible
           if (itemRectangle.Bottom < 0 || itemRectangle.Y > clientY)
@@ -953,7 +959,8 @@ namespace VallaVio.Shared.Controls
         {
           var groupRectangle = positionCache[i].ToRectangle(AutoScrollPosition.X, AutoScrollPosition.Y);
           // They can have different width
-          groupRectangle.Width = width;
+          if (columns.Count > 0)
+            groupRectangle.Width = width;
           item.Group.DrawGroupHeader(e.Graphics, groupRectangle);
         }
       }
@@ -1248,8 +1255,8 @@ namespace VallaVio.Shared.Controls
             return true;
 
           case Keys.Down:
-            // With no selection, Down starts from y 0 and selects the first row below it.
-            int itemLowerY = position == null ? 0 : position.Y;
+            // With no selection, Down starts just above y 0, so a first row at y 0 is selected.
+            int itemLowerY = position == null ? -1 : position.Y;
             position = GetLowerObject(itemLowerY);
             if (position != null)
               SelectedIndex = position.ItemIndex;
