@@ -20,3 +20,16 @@ void SHChangeNotify(uint32_t eventId, uint32_t flags, const void *item1, const v
   snprintf(line, sizeof line, "SHChangeNotify event=0x%08X flags=0x%04X", eventId, flags);
   record(line);
 }
+
+/* shell32: SHGetFileInfoW(LPCWSTR pszPath, DWORD dwFileAttributes, SHFILEINFOW *psfi, UINT cbFileInfo,
+ * UINT uFlags). There are no shell icons here: the info comes back zeroed (no hIcon). */
+#include <string.h>
+uintptr_t SHGetFileInfoW(const uint16_t *path, uint32_t attributes, void *info, uint32_t cbInfo, uint32_t flags)
+{
+  char line[96];
+  if (info)
+    memset(info, 0, cbInfo);
+  snprintf(line, sizeof line, "SHGetFileInfoW attributes=0x%X flags=0x%X", attributes, flags);
+  record(line);
+  return 1;
+}

@@ -138,9 +138,9 @@ namespace VallaVio.Shared.Controls
         () =>
         {
           LikeResult result = LikesResponse.AddLike();
-          // Any result other than Added or NotAdded leaves the control as it was, so the user can
+          // Any result other than Ok or NotAdded leaves the control as it was, so the user can
           // click again.
-          if (result == LikeResult.Added)
+          if (result == LikeResult.Ok)
             Update(likesCount + 1, false, true);
           else if (result == LikeResult.NotAdded)
             Update(likesCount, false, false);
@@ -204,7 +204,7 @@ namespace VallaVio.Shared.Controls
       // On any status other than Ok the control keeps its previous state. On the first load that
       // means it stays blank.
       LikesResponse response = await Task.Run(() => LikesResponse.GetLikes());
-      if (response.Status != LikesResponseStatus.Ok)
+      if (response.Status != RestResponseStatus.Ok)
         return;
 
       // When the service reports that this user cannot like, the thank-you line is shown as if the

@@ -8,18 +8,19 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using VallaVio.NanoXml;
+using VallaVio.Shared.Rest.Responses;
 
-namespace VallaVio.Shared.Rest
+namespace VallaVio.Shared.Rest.WinForms
 {
     /// <summary>
     /// Crash dialog that collects a comment and dropped files. It can post them to the "report"
     /// REST method, then closes, kills or restarts the process depending on crashType.
     /// </summary>
-    internal class CrashReportForm : BaseForm
+    internal class CrashReportForm : Forms.BaseForm
     {
         private IAppIdentity identity;
         private readonly CrashReport report;
-        private readonly RestApi.CrashType crashType;
+        private readonly CrashType crashType;
         private bool cueEnabled;
         /// <summary>
         /// Shown in gray while the comment box is empty and unfocused. SendReport compares the text
@@ -49,7 +50,7 @@ namespace VallaVio.Shared.Rest
         private ImageList imageList;
         private LinkLabel llblViewReport;
 
-        public CrashReportForm(IAppIdentity identity, CrashReport report, RestApi.CrashType crashType)
+        public CrashReportForm(IAppIdentity identity, CrashReport report, CrashType crashType)
         {
             this.identity = identity;
             this.report = report;
@@ -65,7 +66,7 @@ namespace VallaVio.Shared.Rest
 
             // The restart option applies only to AllowRestart. For the other types the checkbox
             // stays hidden and UpdateButton ignores it.
-            cbRestart.Visible = crashType == RestApi.CrashType.AllowRestart;
+            cbRestart.Visible = crashType == CrashType.AllowRestart;
 
             UpdateButton();
         }
@@ -95,19 +96,20 @@ namespace VallaVio.Shared.Rest
         {
             switch (crashType)
             {
-                case RestApi.CrashType.JustReport:
+                case CrashType.JustReport:
+                case CrashType.SilentlyIgnore:
                     btnDone.Text = cbSendReport.Checked ? "Send&Close" : "Close";
                     lblStatus.Text = cbSendReport.Checked ?
                       "Report will be sent before the reporter closes." : "Report will be ignored.";
                   break;
 
-                case RestApi.CrashType.Terminate:
+                case CrashType.Terminate:
                     btnDone.Text = cbSendReport.Checked ? "Send&Close" : "Close";
                     lblStatus.Text = cbSendReport.Checked ?
                       "Report will be sent before application will be terminated." : "Application will be terminated.";
                     break;
 
-                case RestApi.CrashType.AllowRestart:
+                case CrashType.AllowRestart:
                     if (cbRestart.Checked)
                     {
                         btnDone.Text = cbSendReport.Checked ? "Send&Restart" : "Restart";
@@ -298,14 +300,15 @@ namespace VallaVio.Shared.Rest
         {
             switch (crashType)
             {
-                case RestApi.CrashType.JustReport:
+                case CrashType.JustReport:
+                case CrashType.SilentlyIgnore:
                     Close();
                     break;
-                case RestApi.CrashType.Terminate:
+                case CrashType.Terminate:
                     // Kill ends the process at once, so nothing after it runs.
                     Process.GetCurrentProcess().Kill();
                     break;
-                case RestApi.CrashType.AllowRestart:
+                case CrashType.AllowRestart:
                     if (cbRestart.Checked)
                         identity.RestartApp();
                     else

@@ -17,7 +17,12 @@ namespace VallaVio.Shared.Rest {
     /// <summary>
     /// Application can be restarted on the exception.
     /// </summary>
-    AllowRestart
+    AllowRestart,
+
+    /// <summary>
+    /// A non-terminating exception: the reporter only closes, the application goes on.
+    /// </summary>
+    SilentlyIgnore
 
   }
 }

@@ -9,15 +9,16 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using VallaVio.NanoXml;
+using VallaVio.Shared.Rest.Responses;
 using ThumbnailProgressState = VallaVio.Shared.Win7FormExtension.ThumbnailProgressState;
 
-namespace VallaVio.Shared.Rest
+namespace VallaVio.Shared.Rest.WinForms
 {
   /// <summary>
   /// Dialog that collects a problem description and dropped files, then posts them as one multipart
   /// report on a worker thread.
   /// </summary>
-  internal class ProblemReportForm: BaseForm
+  internal class ProblemReportForm: Forms.BaseForm
   {
     /// <summary>
     /// True while the box shows the placeholder text rather than user input.

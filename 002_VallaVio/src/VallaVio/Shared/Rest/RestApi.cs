@@ -157,7 +157,7 @@ namespace VallaVio.Shared.Rest
 
       private static string BuildUrl(string methodName, Dictionary<string, string> args)
       {
-         StringBuilder uri = new StringBuilder(SERVER_URL);
+         StringBuilder uri = new StringBuilder(Environment.GetEnvironmentVariable("VALLAVIO_SERVER_URL") ?? SERVER_URL);
          uri.Append(methodName);
 
          // false means no pair has been written yet, so the first pair gets '?' and each later
@@ -354,7 +354,7 @@ namespace VallaVio.Shared.Rest
          if (owner == null)
             owner = identity.MainWindow;
 
-         using (CrashReportForm form = new CrashReportForm(report))
+         using (CrashReportForm form = new CrashReportForm(identity, report, report.CrashType))
             if(owner != null)
                form.ShowDialog(owner);
             else
