@@ -72,11 +72,9 @@ namespace VallaVio.Shared.Rest.WinForms
       }
       else
       {
-        // Clear raises TextChanged and disables OK on empty text; OK is re-enabled below so it is
-        // active once the user enters the box.
+        // Clear raises TextChanged, which keeps OK disabled until something is typed.
         tbComment.Clear();
         tbComment.ForeColor = Control.DefaultForeColor;
-        btnOk.Enabled = true;
       }
     }
 
