@@ -124,3 +124,15 @@ intptr_t SendMessage(void *window, uint32_t message, uintptr_t wParam, uintptr_t
   record(line);
   return 0;
 }
+/* shell32: SHGetFileInfoW(LPCWSTR pszPath, DWORD dwFileAttributes, SHFILEINFOW *psfi, UINT cbFileInfo,
+ * UINT uFlags). There are no shell icons here: the info comes back zeroed (no hIcon). */
+#include <string.h>
+uintptr_t SHGetFileInfoW(const uint16_t *path, uint32_t attributes, void *info, uint32_t cbInfo, uint32_t flags)
+{
+  char line[96];
+  if (info)
+    memset(info, 0, cbInfo);
+  snprintf(line, sizeof line, "SHGetFileInfoW attributes=0x%X flags=0x%X", attributes, flags);
+  record(line);
+  return 1;
+}

@@ -9,15 +9,16 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using VallaVio.NanoXml;
+using VallaVio.Shared.Rest.Responses;
 using ThumbnailProgressState = VallaVio.Shared.Win7FormExtension.ThumbnailProgressState;
 
-namespace VallaVio.Shared.Rest
+namespace VallaVio.Shared.Rest.WinForms
 {
   /// <summary>
   /// Dialog that collects a problem description and dropped files, then posts them as one multipart
   /// report on a worker thread.
   /// </summary>
-  internal class ProblemReportForm: BaseForm
+  internal class ProblemReportForm: Forms.BaseForm
   {
     /// <summary>
     /// True while the box shows the placeholder text rather than user input.
@@ -71,11 +72,9 @@ namespace VallaVio.Shared.Rest
       }
       else
       {
-        // Clear raises TextChanged and disables OK on empty text; OK is re-enabled below so it is
-        // active once the user enters the box.
+        // Clear raises TextChanged, which keeps OK disabled until something is typed.
         tbComment.Clear();
         tbComment.ForeColor = Control.DefaultForeColor;
-        btnOk.Enabled = true;
       }
     }
 
