@@ -225,7 +225,7 @@ namespace VallaVio.Shared.Wpf.Prefabs {
 
     private async System.Threading.Tasks.Task UpdateLikes() {
       var response = await System.Threading.Tasks.Task.Run(Rest.Responses.LikesResponse.GetLikes);
-      if (response.Status != Rest.Responses.RestResponseCode.Ok)
+      if (response.Status != Rest.Responses.RestResponseStatus.Ok)
         return;
 
       LikesCount = response.Likes;
@@ -242,7 +242,7 @@ namespace VallaVio.Shared.Wpf.Prefabs {
 
       var response = await System.Threading.Tasks.Task.Run(() => Rest.Responses.VersionResponse.Get(5));
 
-      if (response.Status != Rest.Responses.RestResponseCode.Ok || response.Result == null)
+      if (response.Status != Rest.Responses.RestResponseStatus.Ok || response.Result == null)
         return;
 
       ActualVersion = response.Result.Version;
@@ -378,7 +378,14 @@ namespace VallaVio.Shared.Wpf.Prefabs {
     }
 
     private void CommandReportProblem_Execute() {
-      Rest.RestApi.Instance.SendProblemReport(Window as Window);
+      Rest.RestApi.Instance.SendProblemReport(new OwnerHandle { Handle = new System.Windows.Interop.WindowInteropHelper(Window).Handle });
+    }
+
+    /// <summary>
+    /// The WPF window's handle as the owner of the WinForms report dialog.
+    /// </summary>
+    private class OwnerHandle : System.Windows.Forms.IWin32Window {
+      public IntPtr Handle { get; set; }
     }
 
     #endregion
