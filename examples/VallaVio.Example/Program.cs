@@ -20,6 +20,9 @@ namespace VallaVio.Example
       RestApi.RegisterTopLevelExceptionHandling();
 
       identity.Form = new MainForm();
+      // The report dialogs post their results through the UI thread's context, which exists once
+      // the first form does.
+      RestApi.Instance.InitSynchronizationContext();
       Application.Run(identity.Form);
     }
 

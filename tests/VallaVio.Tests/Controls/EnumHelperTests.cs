@@ -32,6 +32,12 @@ namespace VallaVio.Tests.Controls
       VallaVio.Shared.Enums.EnumHelper.FillCombobox(other, Access.Read);
       Assert.Equal(Texts(box), Texts(other));
       Assert.Equal("Read access", other.SelectedItem.ToString());
+      var third = new ComboBox();
+      Startup.EnumHelper.FillComboBox(third, Access.Write);
+      Assert.Equal(Texts(box), Texts(third));
+      Startup.EnumHelper.SelectComboItem(third, Access.Execute);
+      Assert.Equal("Execute", third.SelectedItem.ToString());
+
       Assert.Equal("Read access, Execute", VallaVio.Shared.EnumHelper.FlagsDescription(Access.Read | Access.Execute));
       Assert.Equal("Read access, Execute", VallaVio.Shared.Enums.EnumHelper.GetFlagsDescription(Access.Read | Access.Execute));
     }

@@ -6,7 +6,7 @@ namespace VallaVio.Tests.Registerer
 {
   public class ProgramTests
   {
-    const int All = 1 | 4 | 8 | 16 | 32 | 64, RemoveRegistration = 0x80, CurrentUserOnly = 0x100;
+    const int All = 1 | 4 | 8 | 16 | 32 | 64, RemoveRegistration = 0x80, CurrentUserOnly = 0x100, RunUI = 0x200;
 
     static string Description(int flags)
     {
@@ -80,6 +80,18 @@ namespace VallaVio.Tests.Registerer
       // A well-formed description without the required "flags" attribute is a parsing error too.
       File.WriteAllText(broken, "<app name='x' __flags='381' />");
       Assert.Equal(3, Run(broken));
+    }
+
+    [Fact]
+    public void RunUIIsRefusedOffWindowsAndTheParentWindowIsTold()
+    {
+      RegistrySeed.Seed();
+      int exitCode = 0;
+
+      string log = Tray.StubLog.Capture(() => exitCode = Run(Description(All | CurrentUserOnly | RunUI), "4242"));
+
+      Assert.Equal(0xDEAD, exitCode);
+      Assert.Contains("SendMessage 0x1092 message=0x004A data=0x175 text=\"WTF? Is this WinXP or ealier?\"", log);
     }
   }
 }
