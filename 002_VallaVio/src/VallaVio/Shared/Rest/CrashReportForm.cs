@@ -360,11 +360,8 @@ namespace VallaVio.Shared.Rest.WinForms
 
         private void llblViewReport_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            string tempFile = Path.GetTempFileName();
-            // This is the same BuildXml output that SendReport posts.
-            File.WriteAllText(tempFile, report.BuildXml());
-            Process.Start(new ProcessStartInfo("notepad.exe", tempFile)).WaitForInputIdle();
-            File.Delete(tempFile);
+            // The same BuildXml output that SendReport posts, shown in Notepad.
+            report.ShowReport();
         }
 
         private void CrashReportForm_Load(object sender, EventArgs e)
