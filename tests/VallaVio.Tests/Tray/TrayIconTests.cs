@@ -96,7 +96,10 @@ namespace VallaVio.Tests.Tray
         Assert.True(menu.Visible);
         Assert.Contains("SetForegroundWindow", log);
         Assert.Equal(MouseButtons.Right, clicked);
-        menu.Close();
+        // The user picks an item: under Mono only this path, not Close(), lets go of the keyboard
+        // capture that the open menu holds, which later message loops would still use.
+        menu.Items[0].PerformClick();
+        Assert.False(menu.Visible);
 
         // A double-click swallows the click of the button-up that follows it.
         clicked = MouseButtons.None;
