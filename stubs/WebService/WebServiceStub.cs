@@ -3,7 +3,8 @@
 // 127.0.0.1 with System.Net.HttpListener, written from the callers and ../shared/specs/web-service.md:
 // releases come from a data file (releases.xml, read on every request), likes are counted per app
 // id in memory with the callers who liked (one like per remote address), and each report is stored
-// as received, one folder per report with one file per multipart part. Every reply is
+// as received, one folder per report with one file per multipart part (split by the
+// Microsoft.AspNetCore.WebUtilities package's MultipartReader). Every reply is
 // "application/xml"; a refusal is 401/403/4xx with a "msg" attribute on the root.
 //   mono VallaVio.WebServiceStub.exe [--prefix URL] [--data FILE] [--reports DIR]
 using System;
@@ -15,6 +16,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
+using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Net.Http.Headers;
 
 namespace VallaVio.Stubs
 {
@@ -97,7 +100,7 @@ namespace VallaVio.Stubs
         int status;
         XElement reply;
         try { status = Handle(ctx.Request, out reply); }
-        catch (FormatException e) { status = 400; reply = Error(e.Message); }
+        catch (Exception e) when (e is FormatException || e is IOException) { status = 400; reply = Error(e.Message); }
         catch (Exception e) { status = 500; reply = Error(e.Message); }
 
         try
@@ -211,16 +214,23 @@ namespace VallaVio.Stubs
       // A multipart body (HttpPostBuilder) is split into its parts; any other body (SimplePostData)
       // is one part named "body".
       var parts = new List<Tuple<string, string, byte[]>>();
-      Match b = Regex.Match(req.ContentType ?? "", "^multipart/form-data;.*boundary=\"?([^\";]+)\"?", RegexOptions.IgnoreCase);
-      if (b.Success)
+      MediaTypeHeaderValue contentType;
+      if (MediaTypeHeaderValue.TryParse(req.ContentType, out contentType) && contentType.MediaType.Equals("multipart/form-data", StringComparison.OrdinalIgnoreCase))
       {
-        foreach (Tuple<string, byte[]> part in SplitMultipart(body, b.Groups[1].Value))
+        var reader = new MultipartReader(HeaderUtilities.RemoveQuotes(contentType.Boundary).Value, new MemoryStream(body));
+        MultipartSection section;
+        while ((section = reader.ReadNextSectionAsync().GetAwaiter().GetResult()) != null)
         {
-          Match name = Regex.Match(part.Item1, "^Content-Disposition:.*?;\\s*name=\"([^\"]*)\"", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-          Match type = Regex.Match(part.Item1, "^Content-Type:\\s*(.*?)\\s*$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-          if (!name.Success || name.Groups[1].Value.Trim('.') == "" || name.Groups[1].Value.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-            return Fail(400, "Part without a usable name: " + part.Item1, out reply);
-          parts.Add(Tuple.Create(name.Groups[1].Value, type.Success ? type.Groups[1].Value : "text/plain", part.Item2));
+          ContentDispositionHeaderValue disposition;
+          string name = ContentDispositionHeaderValue.TryParse(section.ContentDisposition, out disposition)
+            ? HeaderUtilities.RemoveQuotes(disposition.Name).Value : null;
+          if (name == null || name.Trim('.') == "" || name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            return Fail(400, "Part without a usable name: " + section.ContentDisposition, out reply);
+          using (var content = new MemoryStream())
+          {
+            section.Body.CopyTo(content);
+            parts.Add(Tuple.Create(name, section.ContentType ?? "text/plain", content.ToArray()));
+          }
         }
       }
       else
@@ -246,50 +256,6 @@ namespace VallaVio.Stubs
 
       reply = new XElement("report", new XAttribute("id", Path.GetFileName(dir)));
       return 200;
-    }
-
-    /// <summary>The parts of a multipart body as (header text, content).</summary>
-    private static List<Tuple<string, byte[]>> SplitMultipart(byte[] body, string boundary)
-    {
-      byte[] delimiter = Encoding.ASCII.GetBytes("\r\n--" + boundary);
-      // A CRLF in front lets the first delimiter stand at the very start, as the later ones do.
-      byte[] data = new byte[body.Length + 2];
-      data[0] = 13;
-      data[1] = 10;
-      body.CopyTo(data, 2);
-
-      var parts = new List<Tuple<string, byte[]>>();
-      int pos = IndexOf(data, delimiter, 0);
-      if (pos < 0)
-        throw new FormatException("No multipart boundary in the body");
-      while (true)
-      {
-        pos += delimiter.Length;
-        if (pos + 1 < data.Length && data[pos] == '-' && data[pos + 1] == '-')
-          return parts; // closing delimiter
-        int headerStart = IndexOf(data, new byte[] { 13, 10 }, pos) + 2;
-        int headerEnd = IndexOf(data, new byte[] { 13, 10, 13, 10 }, headerStart);
-        int next = IndexOf(data, delimiter, headerStart);
-        if (headerStart < 2 || headerEnd < 0 || next < 0 || headerEnd > next)
-          throw new FormatException("Unterminated multipart body");
-        byte[] content = new byte[next - headerEnd - 4];
-        Array.Copy(data, headerEnd + 4, content, 0, content.Length);
-        parts.Add(Tuple.Create(Encoding.UTF8.GetString(data, headerStart, headerEnd - headerStart), content));
-        pos = next;
-      }
-    }
-
-    private static int IndexOf(byte[] data, byte[] pattern, int from)
-    {
-      for (int i = from; i <= data.Length - pattern.Length; i++)
-      {
-        int j = 0;
-        while (j < pattern.Length && data[i + j] == pattern[j])
-          j++;
-        if (j == pattern.Length)
-          return i;
-      }
-      return -1;
     }
 
     private static int Fail(int status, string msg, out XElement reply)
