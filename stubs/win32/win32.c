@@ -126,7 +126,6 @@ intptr_t SendMessage(void *window, uint32_t message, uintptr_t wParam, uintptr_t
 }
 /* shell32: SHGetFileInfoW(LPCWSTR pszPath, DWORD dwFileAttributes, SHFILEINFOW *psfi, UINT cbFileInfo,
  * UINT uFlags). There are no shell icons here: the info comes back zeroed (no hIcon). */
-#include <string.h>
 uintptr_t SHGetFileInfoW(const uint16_t *path, uint32_t attributes, void *info, uint32_t cbInfo, uint32_t flags)
 {
   char line[96];
