@@ -31,10 +31,7 @@ namespace VallaVio.Shared.Rest
       }
       WriteText(body, "--" + boundary + "--\r\n");
 
-      request.ContentType = "multipart/form-data; boundary=" + boundary;
-      request.ContentLength = body.Length;
-      using (Stream stream = request.GetRequestStream())
-        body.WriteTo(stream);
+      new SimplePostData(body.ToArray(), "multipart/form-data; boundary=" + boundary).BuildRequest(request);
     }
 
     private static void WriteText(Stream stream, string text)
