@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using VallaVio.Shared.Controls;
 using Xunit;
@@ -83,22 +84,54 @@ namespace VallaVio.Tests.Controls
       Assert.Equal("Item 4", list.SelectedItem.Text);
     }
 
-    [Fact]
-    public void DraggingAHeaderBorderResizesTheColumn()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void HoveringAndDraggingAHeaderBorderResizesOnlyWhenColumnsResize(bool columnsResize)
     {
       Fill(2, true);
+      list.ColumnsResize = columnsResize;
+      Cursor hovered = null;
 
       XInput.Run(form, () =>
       {
         Point border = list.PointToScreen(new Point(100, -8));
+        XInput.Move(new Point(border.X - 30, border.Y));
         XInput.Move(border);
+        hovered = list.Cursor;
         XInput.Button(true);
         XInput.Move(new Point(border.X + 40, border.Y + 30));
         XInput.Button(false);
       });
 
-      Assert.Equal(new[] { 140, 100, 100 }, new[] { list.Columns[0].Width, list.Columns[1].Width, list.Columns[2].Width });
-      Assert.Empty(events);
+      Assert.Equal(columnsResize ? Cursors.VSplit : Cursors.Default, hovered);
+      Assert.Equal(new[] { columnsResize ? 140 : 100, 100, 100 }, new[] { list.Columns[0].Width, list.Columns[1].Width, list.Columns[2].Width });
+      Assert.Equal(columnsResize ? new string[0] : new[] { "column 1" }, events);
+    }
+
+    [Fact]
+    public void HoveringARowShowsItsToolTip()
+    {
+      using (BrokenListView other = new BrokenListView())
+        other.ShowToolTip = false;
+      Fill(2, false);
+      list.Items[1].ToolTipText = "Second item's tip";
+      list.ShowToolTip = true;
+      bool tipShown = false;
+
+      XInput.Run(form, () =>
+      {
+        XInput.MakeActive(form);
+        Point row = RowOf(1);
+        XInput.Move(row);
+        XInput.Move(new Point(row.X + 5, row.Y));
+        XInput.Pump(1500);
+        // The tip's box opens below the pointer, in the Info colour the list's rows never use.
+        tipShown = Enumerable.Range(0, 40).Any(dy => XInput.Pixel(new Point(row.X + 40, row.Y + dy)) == Color.FromArgb(SystemColors.Info.ToArgb()));
+      });
+
+      Assert.True(list.ShowToolTip);
+      Assert.True(tipShown);
     }
 
     [Fact]

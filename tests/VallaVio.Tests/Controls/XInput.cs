@@ -18,6 +18,10 @@ namespace VallaVio.Tests.Controls
     [DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool press, ulong delay);
     [DllImport("libXtst.so.6")] static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool press, ulong delay);
 
+    [DllImport("libX11.so.6")] static extern IntPtr XDefaultRootWindow(IntPtr display);
+    [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+    [DllImport("libX11.so.6")] static extern int XChangeProperty(IntPtr display, IntPtr window, IntPtr property, IntPtr type, int format, int mode, ref IntPtr data, int count);
+
     static readonly IntPtr display = XOpenDisplay(IntPtr.Zero);
 
     public const int Up = 0xff52, Down = 0xff54, Space = 0x20;
@@ -63,6 +67,18 @@ namespace VallaVio.Tests.Controls
       XTestFakeKeyEvent(display, code, true, 0);
       XTestFakeKeyEvent(display, code, false, 0);
       XFlush(display);
+    }
+
+    /// <summary>
+    /// Names the form as the display's active window, as a window manager would (Xvfb has none,
+    /// so Form.ActiveForm stays null otherwise).
+    /// </summary>
+    public static void MakeActive(Form form)
+    {
+      IntPtr window = form.Handle;
+      XChangeProperty(display, XDefaultRootWindow(display), XInternAtom(display, "_NET_ACTIVE_WINDOW", false), (IntPtr)33, 32, 0, ref window, 1);
+      XFlush(display);
+      Pump();
     }
 
     public static Color Pixel(Point screen)

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -50,6 +51,26 @@ namespace VallaVio.Tests.Rest
       LikesResponse after = LikesResponse.GetLikes();
       Assert.Equal(6, after.Likes);
       Assert.False(after.CanLike);
+    }
+
+    [Fact]
+    public void AboutFormPaintsItsHeaderTitleInTheHeaderColor()
+    {
+      using (BaseAboutForm form = new BaseAboutForm { HeaderText = "About the example", HeaderColor = Color.Red, ShowHeaderIcon = false })
+      {
+        form.StartPosition = FormStartPosition.Manual;
+        form.Location = Point.Empty;
+        form.Show();
+        Controls.XInput.Pump(300);
+
+        Point origin = form.PointToScreen(Point.Empty);
+        bool titleShown = Enumerable.Range(0, 40).Any(y => Enumerable.Range(55, 150).Any(x =>
+        {
+          Color pixel = Controls.XInput.Pixel(new Point(origin.X + x, origin.Y + y));
+          return pixel.R > 200 && pixel.G < 80 && pixel.B < 80;
+        }));
+        Assert.True(titleShown);
+      }
     }
 
     [Fact]

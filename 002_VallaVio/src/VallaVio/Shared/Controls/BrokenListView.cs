@@ -353,7 +353,7 @@ namespace VallaVio.Shared.Controls
     /// </summary>
     private int GetResizingColumnIndex(int x, int y)
     {
-      if (columnHeaderStyle != ColumnHeaderStyle.Clickable)
+      if (!columnsResize || columnHeaderStyle != ColumnHeaderStyle.Clickable)
         return -1;
 
       if (y >= 0)
@@ -704,7 +704,7 @@ namespace VallaVio.Shared.Controls
       get { return toolTip != null; }
       set
       {
-        if (value == (toolTip == null))
+        if (value == (toolTip != null))
           return;
 
         if (value)

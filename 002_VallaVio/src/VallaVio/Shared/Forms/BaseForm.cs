@@ -314,7 +314,7 @@ namespace VallaVio.Shared.Forms
 
       if (!string.IsNullOrEmpty(headerText))
         TextRenderer.DrawText(g, headerText, realHeaderFont,
-          new Rectangle((int)(headerPosition.X * scaleFactor), (int)(headerPosition.Y * scaleFactor), (int)(ClientSize.Width - headerPosition.X * scaleFactor), int.MaxValue), headerColor,
+          new Rectangle((int)(headerPosition.X * scaleFactor), (int)(headerPosition.Y * scaleFactor), (int)(ClientSize.Width - headerPosition.X * scaleFactor), 100), headerColor,
           TextFormatFlags.EndEllipsis);
 
       if(!DesignMode && showIcon && appIcon != null)

@@ -95,7 +95,9 @@ namespace VallaVio.Shared.WinApi {
     /// </summary>
     public bool PreWndProc(ref Message m) {
       if (m.Msg >= WM_NCMOUSEMOVE && m.Msg <= WM_NCMBUTTONDBLCLK) {
-        Point point = control.PointToClient(PointFromLParam(m.LParam));
+        // Mono's WM_NCMOUSEMOVE repeats the pointer's last position inside the control, so the
+        // pointer itself is asked where it is.
+        Point point = control.PointToClient(isMono && m.Msg == WM_NCMOUSEMOVE ? Control.MousePosition : PointFromLParam(m.LParam));
         if (IsInFrame(point)) {
           // WM_NCMOUSEMOVE..WM_NCMBUTTONDBLCLK map one to one onto WM_MOUSEMOVE..WM_MBUTTONDBLCLK.
           m.Msg = m.Msg - WM_NCMOUSEMOVE + WM_MOUSEMOVE;
