@@ -36,7 +36,7 @@ namespace VallaVio.Tests.Rest
       CrashReport report = new CrashReport("Test", "Thrown by the test", CrashType.JustReport);
       report.Exception = Catch(() => { throw new InvalidOperationException("Disk on fire"); });
 
-      DriveDialog<CrashReportForm>(() => RestApi.Instance.SendCrashReport(report, null), form =>
+      DriveDialog<CrashReportForm>(() => RestApi.Instance.SendCrashReport(report, (IWin32Window)null), form =>
       {
         Type("tbComment", form, "Clicked Save twice");
         Attach(form);
@@ -58,7 +58,7 @@ namespace VallaVio.Tests.Rest
     [Fact]
     public void ProblemDialogKeepsOkOffWithoutCommentAndSendsTheReport()
     {
-      DriveDialog<ProblemReportForm>(() => RestApi.Instance.SendProblemReport(null), form =>
+      DriveDialog<ProblemReportForm>(() => RestApi.Instance.SendProblemReport((IWin32Window)null), form =>
       {
         Button ok = Find<Button>(form, "btnOk");
         Assert.False(ok.Enabled);

@@ -333,7 +333,7 @@ namespace VallaVio.Shared.Rest
          CrashReport report = new CrashReport("Domain Exception Handler", "Domain-level catch. Critical: " + e.IsTerminating, e.IsTerminating ? instance.DefaultCrashType : CrashType.SilentlyIgnore);
          report.Exception = e.ExceptionObject as Exception;
 
-         instance.SendCrashReport(report, null);
+         instance.SendCrashReport(report, (IWin32Window)null);
       }
 
       /// <summary>
@@ -373,6 +373,16 @@ namespace VallaVio.Shared.Rest
                form.ShowDialog();
       }
 
+      public void SendCrashReport(CrashReport report, System.Windows.Window owner)
+      {
+         new WPF.CrashReportViewModel(report, owner).Window.ShowDialog();
+      }
+
+      public void SendProblemReport(System.Windows.Window owner)
+      {
+         new WPF.ProblemReportViewModel(owner).Window.ShowDialog();
+      }
+
       public static void RegisterTopLevelExceptionHandling()
       {
          // This must run before any window or control is created, otherwise Windows Forms throws
@@ -394,7 +404,7 @@ namespace VallaVio.Shared.Rest
          CrashReport report = new CrashReport("Application Thread Exception Handler", "Application thread-level catch", instance.DefaultCrashType);
          report.Exception = e.Exception;
 
-         instance.SendCrashReport(report, null);
+         instance.SendCrashReport(report, (IWin32Window)null);
       }
    }
 }

@@ -64,6 +64,7 @@ namespace VallaVio.Shared.Wpf.TaskDialog {
     private void Window_Closed(object sender, EventArgs e) {
       foreach (TaskDialogButton button in Model.Buttons)
         button.ViewModel = null;
+      Model.OnWindowClosed(this);
     }
 
     /// <summary>
@@ -378,14 +379,7 @@ namespace VallaVio.Shared.Wpf.Prefabs {
     }
 
     private void CommandReportProblem_Execute() {
-      Rest.RestApi.Instance.SendProblemReport(new OwnerHandle { Handle = new System.Windows.Interop.WindowInteropHelper(Window).Handle });
-    }
-
-    /// <summary>
-    /// The WPF window's handle as the owner of the WinForms report dialog.
-    /// </summary>
-    private class OwnerHandle : System.Windows.Forms.IWin32Window {
-      public IntPtr Handle { get; set; }
+      Rest.RestApi.Instance.SendProblemReport(Window as Window);
     }
 
     #endregion
