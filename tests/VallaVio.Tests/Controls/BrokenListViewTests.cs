@@ -121,10 +121,11 @@ namespace VallaVio.Tests.Controls
 
       XInput.Run(form, () =>
       {
+        // Active first, then from one row to the other, so the hover on the tipped row is new.
         XInput.MakeActive(form);
+        XInput.Move(RowOf(0));
         Point row = RowOf(1);
         XInput.Move(row);
-        XInput.Move(new Point(row.X + 5, row.Y));
         XInput.Pump(1500);
         // The tip's box opens below the pointer, in the Info colour the list's rows never use.
         tipShown = Enumerable.Range(0, 40).Any(dy => XInput.Pixel(new Point(row.X + 40, row.Y + dy)) == Color.FromArgb(SystemColors.Info.ToArgb()));
