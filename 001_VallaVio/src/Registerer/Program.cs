@@ -161,7 +161,7 @@ namespace VallaVio.Registerer
       // The shell is notified only when progIds exist, because only they change file associations.
       if (res.ProgIds.Count > 0 && ((flags & WriteFlags.ShellNotification) != 0))
         // file extensions changed
-        Shell32.SHChangeNotify(Shell32.NotifyChangeEvent.AssociationChanged, Shell32.NotifyChangeFlags.Type | Shell32.NotifyChangeFlags.FlushNoWait, IntPtr.Zero, IntPtr.Zero);
+        Shell32.SHChangeNotify(Shell32.NotifyChangeEvent.AssociationChanged, Shell32.NotifyChangeFlags.IDList | Shell32.NotifyChangeFlags.FlushNoWait, IntPtr.Zero, IntPtr.Zero);
 
       try
       {

@@ -144,6 +144,10 @@ namespace VallaVio.Shared
       get { return headerFont; }
       set
       {
+        // The fitted font was made from the old font, so it is dropped like in HeaderText.
+        if (realHeaderFont != null && realHeaderFont != headerFont)
+          realHeaderFont.Dispose();
+        realHeaderFont = null;
         headerFont = value;
         Invalidate();
       }
@@ -183,12 +187,12 @@ namespace VallaVio.Shared
     protected void DrawFormHeader(Graphics g)
     {
       int stringWidthMax = ClientSize.Width - HeaderPosition.X;
-      // The fitted font is cached until HeaderText changes; a font of 16 that measures too wide
-      // steps to 15, 14 and so on until the text fits.
+      // The fitted font is cached until HeaderText or HeaderFont changes; a font of 16 that
+      // measures too wide steps to 15, 14 and so on until the text fits, or down to size 1.
       if (realHeaderFont == null)
       {
         realHeaderFont = headerFont;
-        while (g.MeasureString(headerText, realHeaderFont).Width > stringWidthMax)
+        while (g.MeasureString(headerText, realHeaderFont).Width > stringWidthMax && realHeaderFont.Size > 1)
         {
           Font old = realHeaderFont;
           realHeaderFont = new Font(realHeaderFont.FontFamily, realHeaderFont.Size - 1);
@@ -221,8 +225,9 @@ namespace VallaVio.Shared
         using (Brush brush = new SolidBrush(HeaderColor))
           g.DrawString(headerText, realHeaderFont, brush, HeaderPosition);
 
-      // The icon is skipped in the designer, where the entry assembly differs.
-      if (!DesignMode)
+      // The icon is skipped in the designer, where the entry assembly differs, and when it could
+      // not be loaded.
+      if (!DesignMode && appIcon != null)
         g.DrawIcon(appIcon, new Rectangle(12, 9, 32, 32));
     }
 

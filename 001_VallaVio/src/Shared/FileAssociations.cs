@@ -39,6 +39,7 @@ namespace VallaVio.Shared
               sub.SetValue(e.Protocols[i].Ext, e.Protocols[i].Tag);
           }
         }
+        key.Close();
 
         // The registered value is the Capabilities path relative to the hive, which must match the
         // keys created above.
@@ -69,7 +70,9 @@ namespace VallaVio.Shared
         {
           sub.SetValue("", "open");
 
-          sub.CreateSubKey("open").CreateSubKey("command").SetValue("", "\"" + e.Path + "\" \"%1\"");
+          using (RegistryKey open = sub.CreateSubKey("open"))
+          using (RegistryKey command = open.CreateSubKey("command"))
+            command.SetValue("", "\"" + e.Path + "\" \"%1\"");
         }
       }
     }
@@ -90,7 +93,9 @@ namespace VallaVio.Shared
       {
         sub.SetValue("", "open");
 
-        sub.CreateSubKey("open").CreateSubKey("command").SetValue("", "\"" + e.Path + "\" \"%1\"");
+        using (RegistryKey open = sub.CreateSubKey("open"))
+        using (RegistryKey command = open.CreateSubKey("command"))
+          command.SetValue("", "\"" + e.Path + "\" \"%1\"");
       }
     }
 

@@ -39,12 +39,14 @@ namespace VallaVio.Tests.Registerer
     public void WritesTheRegistrationUnderCurrentUser()
     {
       RegistrySeed.Seed();
+      // A fresh current-user hive has no Software\Clients\<type> key.
+      Registry.CurrentUser.DeleteSubKeyTree(@"Software\Clients\Media", false);
 
       Assert.Equal(0, Run(Description(All | CurrentUserOnly)));
 
       Assert.Equal("TestViewer.Doc", Value(@"Software\Classes\.tvd", ""));
       Assert.Equal("TestViewer.Doc", Value(@"Software\Classes\.tvx", ""));
-      Assert.Equal("application/x-tvd", Value(@"Software\Classes\.tvd\Content Type", ""));
+      Assert.Equal("application/x-tvd", Value(@"Software\Classes\.tvd", "Content Type"));
       Assert.Equal("TestViewer.exe %1", Value(@"Software\Classes\TestViewer.Doc\shell\open\command", ""));
       Assert.Equal("", Value(@"Software\Classes\tvproto", "URL Protocol"));
       Assert.Equal("/opt/test/bin", Value(@"Software\Microsoft\Windows\CurrentVersion\App Paths\TestViewer.exe", "Path"));
@@ -65,6 +67,9 @@ namespace VallaVio.Tests.Registerer
       Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\App Paths\TestViewer.exe"));
       Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Clients\Media\TestViewer"));
       Assert.Null(Value(@"Software\RegisteredApplications", "TestViewer"));
+
+      Registry.CurrentUser.DeleteSubKeyTree(@"Software\Clients\Media", false);
+      Assert.Equal(0, Run(Description(All | CurrentUserOnly | RemoveRegistration)));
     }
 
     [Fact]

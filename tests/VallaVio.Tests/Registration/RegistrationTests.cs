@@ -92,7 +92,7 @@ namespace VallaVio.Tests.Registration
       Assert.Contains("[win32-stub] SHChangeNotify event=0x08000000", RunInHost(nameof(Register)));
 
       Assert.Equal("RegTest.Doc", Value(Hkcu, @"Software\Classes\.rtd", ""));
-      Assert.Equal("application/x-rtd", Value(Hkcu, @"Software\Classes\.rtd\Content Type", ""));
+      Assert.Equal("application/x-rtd", Value(Hkcu, @"Software\Classes\.rtd", "Content Type"));
       Assert.Equal("/opt/regtest/RegTest.exe,1", Value(Hkcu, @"Software\Classes\RegTest.Doc\DefaultIcon", ""));
       Assert.Equal("\"/opt/regtest/RegTest.exe\" \"%1\"", Value(Hkcu, @"Software\Classes\RegTest.Link\shell\open\command", ""));
       Assert.Equal("", Value(Hkcu, @"Software\Classes\regtest", "URL Protocol"));

@@ -13,8 +13,8 @@ namespace VallaVio.Registerer.Model
 
     public void Write(RegistryKey root)
     {
-      // Software\Clients\<type> has to exist already, because OpenSubKey does not create it.
-      using (RegistryKey clients = root.OpenSubKey("Software\\Clients\\" + ClientType, true))
+      // Software\Clients\<type> is created when missing; a fresh current-user hive lacks it.
+      using (RegistryKey clients = root.CreateSubKey("Software\\Clients\\" + ClientType))
         using (RegistryKey client = clients.CreateSubKey(Description.Name))
         {
           IResource icon = DefaultIcon;
@@ -45,7 +45,7 @@ namespace VallaVio.Registerer.Model
     public void Remove(RegistryKey root)
     {
       using (RegistryKey keys = root.OpenSubKey("Software\\Clients\\" + ClientType, true))
-        keys.DeleteSubKeyTree(Description.Name, false);
+        keys?.DeleteSubKeyTree(Description.Name, false);
     }
 
     /// <summary>

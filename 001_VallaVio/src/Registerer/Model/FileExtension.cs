@@ -37,10 +37,7 @@ namespace VallaVio.Registerer.Model
         }
 
         if (ContentType != null)
-        {
-          using (RegistryKey contentType = extension.CreateSubKey("Content Type"))
-            contentType.SetValue("", ContentType, RegistryValueKind.String);
-        }
+          extension.SetValue("Content Type", ContentType, RegistryValueKind.String);
       }
     }
   }
