@@ -73,9 +73,47 @@ namespace VallaVio.Tests.Rest
       }
     }
 
+    class HeaderForm : VallaVio.Shared.BaseAboutForm
+    {
+      public string FullCopyright(System.Reflection.Assembly assembly) => GetFullCopyrightString(assembly);
+
+      public Bitmap Paint()
+      {
+        Bitmap bitmap = new Bitmap(ClientSize.Width, ClientSize.Height);
+        DrawToBitmap(bitmap, new Rectangle(Point.Empty, bitmap.Size));
+        return bitmap;
+      }
+    }
+
+    static int RedRows(Bitmap bitmap) => Enumerable.Range(0, 100).Count(y => Enumerable.Range(55, 300).Any(x =>
+    {
+      Color pixel = bitmap.GetPixel(x, y);
+      return pixel.R > 200 && pixel.G < 80 && pixel.B < 80;
+    }));
+
+    [Fact]
+    public void HeaderShowsAnIconTurnedOnLaterAndFollowsANewFont()
+    {
+      using (HeaderForm form = new HeaderForm { Width = 600, Height = 300, HeaderText = "Header", HeaderColor = Color.Red, ShowHeaderIcon = false })
+      {
+        form.HeaderFont = new Font(FontFamily.GenericSansSerif, 8);
+        form.Show();
+        Controls.XInput.Pump();
+        int small = RedRows(form.Paint());
+
+        form.ShowHeaderIcon = true;
+        form.HeaderFont = new Font(FontFamily.GenericSansSerif, 20);
+        Bitmap painted = form.Paint();
+        Assert.True(RedRows(painted) > small);
+        Assert.Contains(Enumerable.Range(12, 32), x => painted.GetPixel(x, 25).ToArgb() != Color.White.ToArgb());
+      }
+    }
+
     [Fact]
     public void CopyrightStringsComeFromTheAssemblyAndItsReferences()
     {
+      using (HeaderForm form = new HeaderForm())
+        Assert.Equal("VallaVio.Shared " + typeof(RestApi).Assembly.GetName().Version + ". Copyright © VallaVio", form.FullCopyright(typeof(RestApi).Assembly));
       Assert.Equal("Copyright © VallaVio", BaseAboutForm.GetCopyrightString(typeof(RestApi).Assembly));
       Assert.Contains(BaseAboutForm.GetSatelliteAssembliesCopyrights(typeof(AboutPiecesTests).Assembly),
         s => s.StartsWith("VallaVio.Shared") && s.EndsWith(". Copyright © VallaVio"));

@@ -33,7 +33,8 @@ namespace VallaVio.Shared
       object[] attr = assembly.GetCustomAttributes(true);
       AssemblyCopyrightAttribute copyright = null;
       AssemblyTitleAttribute title = null;
-      AssemblyVersionAttribute version = null;
+      // The assembly version is part of the assembly's name, not a custom attribute.
+      Version version = assembly.GetName().Version;
 
       foreach (object a in attr)
       {
@@ -41,8 +42,6 @@ namespace VallaVio.Shared
           copyright = a as AssemblyCopyrightAttribute;
         if (title == null)
           title = a as AssemblyTitleAttribute;
-        if (version == null)
-          version = a as AssemblyVersionAttribute;
       }
 
       StringBuilder sb = new StringBuilder();
@@ -52,7 +51,7 @@ namespace VallaVio.Shared
       else
         sb.Append(assembly.FullName);
       if (version != null)
-        sb.Append(' ').Append(version.Version);
+        sb.Append(' ').Append(version);
       if (copyright != null)
         sb.Append(". ").Append(copyright.Copyright);
       return sb.ToString();

@@ -44,10 +44,9 @@ namespace VallaVio.Shared
     {
       base.OnLoad(e);
 
-      // The header icon is captured only if ShowHeaderIcon is set when the form loads.
+      // The header icon is kept even while ShowHeaderIcon is off, so turning it on shows it.
       Icon = LoadIcon();
-      if (showIcon)
-        appIcon = Icon;
+      appIcon = Icon;
     }
 
     /// <summary>
@@ -150,7 +149,15 @@ namespace VallaVio.Shared
     public Font HeaderFont
     {
       get { return headerFont; }
-      set { headerFont = value; Invalidate(); }
+      set
+      {
+        // Drops the fitted font made from the old one, as HeaderText does.
+        if (realHeaderFont != null && realHeaderFont != headerFont)
+          realHeaderFont.Dispose();
+        realHeaderFont = null;
+        headerFont = value;
+        Invalidate();
+      }
     }
 
     public Color HeaderColor
@@ -180,14 +187,14 @@ namespace VallaVio.Shared
       int headerTextWidth = ClientSize.Width - headerPosition.X;
 
       // Shrinks the font one point at a time until the text fits right of the header position.
-      // With width 400 and X 55, that leaves 345 pixels. The smallest size tried is 11, one under
-      // the 12 cutoff. Each replaced font is disposed unless it is the configured one.
+      // With width 400 and X 55, that leaves 345 pixels. The smallest size tried is one under
+      // MinFontSize. Each replaced font is disposed unless it is the configured one.
       if (realHeaderFont == null)
       {
         realHeaderFont = headerFont;
         while (g.MeasureString(headerText, realHeaderFont).Width > headerTextWidth)
         {
-          if (realHeaderFont.Size < 12)
+          if (realHeaderFont.Size < minFontSize)
             break;
           
           Font curFont = realHeaderFont;
@@ -196,14 +203,6 @@ namespace VallaVio.Shared
           if (curFont != headerFont)
             curFont.Dispose();
         }
-      }
-
-      // border
-      if (drawBorder)
-      {
-        // One pixel less so the right and bottom edges fall inside the client area.
-        using (Pen frameP = new Pen(lineColor))
-          g.DrawRectangle(frameP, new Rectangle(0, 0, ClientSize.Width - 1, ClientSize.Height - 1));
       }
 
       using (Brush p = new SolidBrush(fillColor))
@@ -218,6 +217,14 @@ namespace VallaVio.Shared
         // Both dividers are drawn even when the footer is not filled.
         g.DrawLine(p, 0, captionHeight, ClientSize.Width, captionHeight);
         g.DrawLine(p, 0, ClientSize.Height - footerHeight, ClientSize.Width, ClientSize.Height - footerHeight);
+      }
+
+      // border, after the fills so they do not cover it
+      if (drawBorder)
+      {
+        // One pixel less so the right and bottom edges fall inside the client area.
+        using (Pen frameP = new Pen(lineColor))
+          g.DrawRectangle(frameP, new Rectangle(0, 0, ClientSize.Width - 1, ClientSize.Height - 1));
       }
 
       if (!String.IsNullOrEmpty(headerText))

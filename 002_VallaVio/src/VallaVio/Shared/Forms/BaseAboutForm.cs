@@ -32,7 +32,8 @@ namespace VallaVio.Shared.Forms
       object[] attributes = assembly.GetCustomAttributes(true);
       AssemblyCopyrightAttribute copyright = null;
       AssemblyTitleAttribute title = null;
-      AssemblyVersionAttribute version = null;
+      // The assembly version is part of the assembly's name, not a custom attribute.
+      Version version = assembly.GetName().Version;
 
       foreach (object attr in attributes)
       {
@@ -40,8 +41,6 @@ namespace VallaVio.Shared.Forms
           copyright = attr as AssemblyCopyrightAttribute;
         if (title == null)
           title = attr as AssemblyTitleAttribute;
-        if (version == null)
-          version = attr as AssemblyVersionAttribute;
       }
 
       var result = new StringBuilder();
@@ -50,7 +49,7 @@ namespace VallaVio.Shared.Forms
       else
         result.Append(assembly.FullName);
       if (version != null)
-        result.Append(' ').Append(version.Version);
+        result.Append(' ').Append(version);
       if (copyright != null)
         result.Append(". ").Append(copyright.Copyright);
 

@@ -60,7 +60,7 @@ namespace VallaVio.Shared.Forms
       // The icon loader is skipped in the designer.
       if (!DesignMode)
       {
-        Icon = LoadAppIcon();
+        Icon = LoadIcon();
         // Turning the icon off here also hides the header icon.
         if (Icon == null)
           showIcon = false;
@@ -226,6 +226,10 @@ namespace VallaVio.Shared.Forms
       get { return headerFont; }
       set
       {
+        // Drops the fitted font made from the old one, as HeaderText does.
+        if(realHeaderFont != null && realHeaderFont != headerFont)
+          realHeaderFont.Dispose();
+        realHeaderFont = null;
         headerFont = value;
         Invalidate();
       }
@@ -293,11 +297,7 @@ namespace VallaVio.Shared.Forms
         }
       }
 
-      // border & caption background
-      if(drawBorder)
-        using (Pen linePen = new Pen(lineColor))
-          g.DrawRectangle(linePen, new Rectangle(0, 0, ClientSize.Width - 1, ClientSize.Height - 1));
-
+      // caption background
       using (Brush fillBrush = new SolidBrush(fillColor))
       {
         g.FillRectangle(fillBrush, 0, 0, ClientSize.Width, captionHeight * scaleFactor);
@@ -311,6 +311,11 @@ namespace VallaVio.Shared.Forms
         // The footer line is drawn even when the footer is not filled.
         g.DrawLine(linePen, 0, ClientSize.Height - footerHeight * scaleFactor, ClientSize.Width, ClientSize.Height - footerHeight * scaleFactor);
       }
+
+      // border, after the fills so they do not cover it
+      if(drawBorder)
+        using (Pen linePen = new Pen(lineColor))
+          g.DrawRectangle(linePen, new Rectangle(0, 0, ClientSize.Width - 1, ClientSize.Height - 1));
 
       if (!string.IsNullOrEmpty(headerText))
         TextRenderer.DrawText(g, headerText, realHeaderFont,
