@@ -189,6 +189,41 @@ namespace VallaVio.Tests.Controls
     }
 
     [Fact]
+    public void LayoutFollowsShowGroupsAndHeaderStyleChanges()
+    {
+      Fill(6, true);
+      form.Show();
+      XInput.Pump();
+
+      list.ShowGroups = false;
+      list.ShowGroups = true;
+      Assert.Contains(Enumerable.Range(0, list.ClientSize.Height), y => list.GetGroupAt(150, y) == list.Groups[1]);
+
+      int withHeader = list.ClientSize.Height;
+      list.ColumnHeaderStyle = ColumnHeaderStyle.None;
+      XInput.Pump();
+      Assert.True(list.ClientSize.Height > withHeader);
+      form.Dispose();
+    }
+
+    [Fact]
+    public void AScrolledFirstCellStaysInItsColumn()
+    {
+      list.Columns.Add("Name");
+      list.Items.Add(new string('W', 40));
+      form.Show();
+
+      // Scrolled 50 pixels to the right: the 100-pixel first column ends at x 50.
+      using (Bitmap bitmap = new Bitmap(300, 20))
+      {
+        using (Graphics g = Graphics.FromImage(bitmap))
+          list.Items[0].DrawItem(g, new Rectangle(-50, 0, 300, 20), 0);
+        Assert.DoesNotContain(Enumerable.Range(55, 100), x => Enumerable.Range(0, 20).Any(y => bitmap.GetPixel(x, y).GetBrightness() < 0.5f));
+      }
+      form.Dispose();
+    }
+
+    [Fact]
     public void AutosizeColumnsShareTheWidthLeftByFixedOnes()
     {
       Fill(1, true);

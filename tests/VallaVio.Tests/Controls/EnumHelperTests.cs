@@ -40,6 +40,8 @@ namespace VallaVio.Tests.Controls
 
       Assert.Equal("Read access, Execute", VallaVio.Shared.EnumHelper.FlagsDescription(Access.Read | Access.Execute));
       Assert.Equal("Read access, Execute", VallaVio.Shared.Enums.EnumHelper.GetFlagsDescription(Access.Read | Access.Execute));
+      // HitTestResult has members that share a value (HTSIZE is HTGROWBOX).
+      Assert.Equal("HTCLIENT", VallaVio.Shared.Enums.EnumHelper.GetEnumDescription(VallaVio.Shared.HitTestResult.HTCLIENT));
     }
   }
 }

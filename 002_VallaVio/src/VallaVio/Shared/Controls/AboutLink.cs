@@ -179,9 +179,9 @@ namespace VallaVio.Shared.Controls {
         e.Graphics,
         Text,
         Font, new Rectangle(
-          Padding.Left + offset,
+          offset,
           Padding.Top + underlineShift,
-          ClientSize.Width - Padding.Horizontal - offset,
+          ClientSize.Width - Padding.Right - offset,
           ClientSize.Height - Padding.Vertical
         ),
         textColor,
@@ -193,9 +193,9 @@ namespace VallaVio.Shared.Controls {
         e.Graphics,
         url,
         linkFont, new Rectangle(
-          Padding.Left + offset,
+          offset,
           Padding.Top + FontHeight + underlineShift,
-          ClientSize.Width - Padding.Horizontal - offset,
+          ClientSize.Width - Padding.Right - offset,
           ClientSize.Height - Padding.Vertical
         ),
         linkColor,

@@ -111,9 +111,9 @@ namespace VallaVio.Shared.Controls {
     #region public int MeasureHeight(Graphics g)
     public int MeasureHeight(Graphics g) {
       // Needs the group attached to a list, since listView is used without a null check. The
-      // themed height follows the measured text, while the fallback uses only the font height, so
-      // empty text still gets one line.
-      if (listView.GroupsUseThemes && CanUseThemesRenderer())
+      // themed height follows the measured text, which the renderer refuses when empty, while the
+      // fallback uses only the font height, so empty text still gets one line.
+      if (listView.GroupsUseThemes && CanUseThemesRenderer() && !string.IsNullOrEmpty(text))
         return headerRenderer.GetTextExtent(g, text, TextFormatFlags.Default).Height + listView.GroupPadding.Vertical;
 
       return listView.GroupsFont.Height + listView.GroupPadding.Vertical;

@@ -346,7 +346,7 @@ namespace VallaVio.Shared.Controls
           BrokenControlHelper.DrawIcon(g, ref x, bounds.Y, owner, column.TextPadding, imageIndex, stateImageIndex);
 
         DrawCell(g, new Rectangle(x + column.TextPadding.Left, bounds.Y + column.TextPadding.Top,
-          column.Width - x - column.TextPadding.Horizontal, bounds.Height),
+          bounds.X + column.Width - x - column.TextPadding.Horizontal, bounds.Height),
           foreColor, column, text, highlightIndex);
 
         // Resets from the row's left edge so that subitem columns line up whatever the checkbox

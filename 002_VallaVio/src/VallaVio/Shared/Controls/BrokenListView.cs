@@ -445,6 +445,12 @@ namespace VallaVio.Shared.Controls
 
     private static bool PositionCacheCleanMatch(PositionCache item)
     {
+      // A dropped entry is unhooked from its item or group, so the next pass that visits it adds a
+      // new one.
+      if (!item.Active && item.Item != null && item.Item.PositionCacheTag == item)
+        item.Item.PositionCacheTag = null;
+      if (!item.Active && item.Group != null && item.Group.PositionCacheTag == item)
+        item.Group.PositionCacheTag = null;
       return !item.Active;
     }
 
@@ -992,8 +998,8 @@ namespace VallaVio.Shared.Controls
       // The empty text appears only when no item or header has a layout entry.
       if (positionCache.Count == 0 && !string.IsNullOrWhiteSpace(emptyListText))
       {
-        e.Graphics.DrawString(emptyListText, Font, SystemBrushes.GrayText, ClientRectangle,
-          new StringFormat() {Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center});
+        using (var format = new StringFormat() {Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center})
+          e.Graphics.DrawString(emptyListText, Font, SystemBrushes.GrayText, ClientRectangle, format);
       }
     }
 
@@ -1223,7 +1229,7 @@ namespace VallaVio.Shared.Controls
         invalidate = true;
       }
 
-      if (selectedColumnIndex != -1 && selectionMode != SelectionMode.Disabled)
+      if (selectedColumnIndex != -1)
       {
         selectedColumnIndex = -1;
         invalidate = true;

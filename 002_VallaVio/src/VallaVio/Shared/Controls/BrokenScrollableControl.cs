@@ -198,10 +198,11 @@ namespace VallaVio.Shared.Controls {
     [System.ComponentModel.DefaultValue(true)]
     public bool DrawBorder {
       get { return drawBorder; }
-      // WS_BORDER is applied through CreateParams, which is read when the window handle is
-      // created.
+      // WS_BORDER is applied through CreateParams, which UpdateStyles applies again to an existing
+      // window handle.
       set {
         drawBorder = value;
+        UpdateStyles();
         Invalidate();
       }
     }
@@ -307,6 +308,7 @@ namespace VallaVio.Shared.Controls {
       set {
         columnHeaderStyle = value;
 
+        OnHeaderChanged();
         UpdateColumns();
       }
     }

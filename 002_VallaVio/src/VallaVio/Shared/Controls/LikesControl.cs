@@ -131,19 +131,23 @@ namespace VallaVio.Shared.Controls
       if (!canLike)
         return;
 
-      // The service call runs off the UI thread, and Update marshals back through Invoke. A second
-      // click before the first result arrives starts a second request, because canLike is still
-      // true.
+      // The service call runs off the UI thread, and Update marshals back through Invoke. canLike
+      // is cleared first, so a second click before the result arrives sends nothing; the count is
+      // read here, on the UI thread.
+      canLike = false;
+      int count = likesCount;
       Task.Run(
         () =>
         {
           LikeResult result = LikesResponse.AddLike();
-          // Any result other than Ok or NotAdded leaves the control as it was, so the user can
+          // Any result other than Ok or NotAdded puts the control back as it was, so the user can
           // click again.
           if (result == LikeResult.Ok)
-            Update(likesCount + 1, false, true);
+            Update(count + 1, false, true);
           else if (result == LikeResult.NotAdded)
-            Update(likesCount, false, false);
+            Update(count, false, false);
+          else
+            Update(count, true, false);
         }
       );
     }
@@ -240,15 +244,15 @@ namespace VallaVio.Shared.Controls
     {
       g.SmoothingMode = SmoothingMode.AntiAlias;
 
-      // The star is offset by Padding, but the text rectangle below starts at starSize plus the
-      // margin without Padding.Left.
+      // The star is offset by Padding, and the text rectangle below starts right of it after the
+      // margin.
       DrawStar(g, new Rectangle(Padding.Left, Padding.Top, starSize, starSize), 
         isHovered ? starColorHovered : starColorIdle, smallRadius, canLike);
       g.SmoothingMode = SmoothingMode.Default;
 
       TextRenderer.DrawText(
         g, likesStr, likesFont, 
-        new Rectangle(starSize + starTextMargin, Padding.Top, Width - starSize - starTextMargin, starSize), 
+        new Rectangle(Padding.Left + starSize + starTextMargin, Padding.Top, Width - Padding.Left - starSize - starTextMargin, starSize), 
         likesColor, TextFormatFlags.HidePrefix | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
       
       // The note is placed below the star, at starSize plus the vertical padding. It uses the

@@ -24,9 +24,9 @@ namespace VallaVio.Shared.Enums
         foreach (var evalue in fields)
         {
           EnumCachedValue value = new EnumCachedValue(evalue);
-          // Enum members sharing a value would make Add throw, so aliased enums cannot be cached
-          // here.
-          values.Add(value.value, value);
+          // Of enum members sharing a value, the first declared one is kept.
+          if (!values.ContainsKey(value.value))
+            values.Add(value.value, value);
         }
       }
 
@@ -250,11 +250,11 @@ namespace VallaVio.Shared.Enums
       where AttributeType : Attribute
       where EnumType : struct
     {
-      // A value with no named member, such as a combination, finds no field, and the chained call
-      // throws NullReferenceException.
+      // A value with no named member, such as a combination, finds no field and has no
+      // attributes, so null is returned.
       object[] attributes = typeof(EnumType)
         .GetField(value.ToString(), BindingFlags.Static | BindingFlags.Public | BindingFlags.GetField)
-        .GetCustomAttributes(true);
+        ?.GetCustomAttributes(true) ?? new object[0];
 
       foreach (object attr in attributes)
       {

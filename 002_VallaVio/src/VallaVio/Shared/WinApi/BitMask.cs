@@ -142,9 +142,9 @@ namespace VallaVio.Shared.WinApi {
     public User32.Rect[] rgrc;
 
     /// <summary>
-    /// Pointer to update.
+    /// Pointer to update (a WindowPos).
     /// </summary>
-    public WindowPos lppos;
+    public IntPtr lppos;
 
   }
 
