@@ -520,10 +520,11 @@ public class TrayIcon : Component
             return;
         }
 
-        // A new hint window is built on every popup open. If the owner is missing or the system is
-        // older, an earlier window is reused.
+        // A new hint window is built on every popup open, in place of the earlier one. If the owner
+        // is missing or the system is older, an earlier window is reused.
         if (ownerForm != null && isVistaOrLater)
         {
+            hintWindow?.DestroyHandle();
             hintWindow = new HintWindow(IntPtr.Zero, this);
         }
 
@@ -1076,11 +1077,11 @@ public class TrayIcon : Component
 
     /// <summary>
     /// Moves a shown custom hint back to where it last opened; it needs the hint window built in
-    /// OnHintShow.
+    /// OnHintShow, which a hint shown through UseCustomHint's handlers has not.
     /// </summary>
     public void UpdateHintPosition()
     {
-        if (!isHintShowing || !isVistaOrLater || ownerForm == null)
+        if (!isHintShowing || !isVistaOrLater || ownerForm == null || useCustomHint)
         {
             return;
         }
@@ -1178,7 +1179,7 @@ public class TrayIcon : Component
         data.Icon = icon == null ? IntPtr.Zero : icon.Handle;
         data.Tooltip = iconText;
         data.CallbackMessage = CallbackMessageId;
-        data.Flags = NotifyIconFlags.Message | NotifyIconFlags.Icon | NotifyIconFlags.Tip | NotifyIconFlags.Guid;
+        data.Flags = NotifyIconFlags.Message | NotifyIconFlags.Icon | NotifyIconFlags.Tip;
         if (!ShellNotifyIcon(NotifyIconMessage.Modify, data))
         {
             return;
@@ -1234,9 +1235,9 @@ public class TrayIcon : Component
     {
         if (contextMenu != null)
         {
-            // The menu's window is brought forward first; without this a tray menu may stay open
+            // The owner window is brought forward first; without this a tray menu may stay open
             // after the user clicks elsewhere.
-            SetForegroundWindow(contextMenu.Handle);
+            SetForegroundWindow(ownerForm.Handle);
             // When a menu is set, RightClick is never raised.
             contextMenu.Show(GetIconPosition());
             return;

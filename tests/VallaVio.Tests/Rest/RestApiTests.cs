@@ -32,6 +32,10 @@ namespace VallaVio.Tests.Rest
       RestResponse<VersionResponse> beta = VersionResponse.Get(7, "beta");
       Assert.Equal(new Version(2, 2, 0), beta.Result.Version);
       Assert.Null(beta.Result.InstallerUrl);
+
+      RestResponse<VersionResponse> none = VersionResponse.Get(0, "nightly");
+      Assert.Equal(RestResponseStatus.Failed, none.Status);
+      Assert.Equal("No release on branch nightly", none.ErrorDescription);
     }
 
     [Fact]

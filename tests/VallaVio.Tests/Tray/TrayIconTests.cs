@@ -53,7 +53,8 @@ namespace VallaVio.Tests.Tray
         });
 
         Assert.Contains("Shell_NotifyIcon Add id=", log);
-        Assert.Contains("callback=0x0800 tip=\"VallaVio tray\"", log);
+        // The legacy Modify names the icon by window and id, as the bare Add did, not by GUID.
+        Assert.Contains("flags=0x07 callback=0x0800 tip=\"VallaVio tray\"", log);
         Assert.Contains("title=\"Caption\" info=\"Balloon text\" infoFlags=0xA2", log);
         Assert.Contains("Shell_NotifyIcon Delete", log);
       }
@@ -133,6 +134,28 @@ namespace VallaVio.Tests.Tray
         form.Post(Callback, 0, 0x0407);
         Assert.False(hint.Visible);
         Assert.False(form.Tray.IsHintShowing);
+
+        // The next popup builds a new window in place of this one.
+        form.Post(Callback, (300 << 16) | 100, 0x0406);
+        Assert.True(hint.IsDisposed);
+      }
+    }
+
+    [Fact]
+    public void ACustomHintGoesToItsHandler()
+    {
+      using (OwnerForm form = Owner(vista: true))
+      {
+        form.Tray.ShowDefaultTips = false;
+        form.Tray.UseCustomHint = true;
+        Point shown = Point.Empty;
+        form.Tray.AddHintShown((s, e) => shown = e.GetLocation());
+
+        form.Post(Callback, (300 << 16) | 100, 0x0406);
+        form.Tray.UpdateHintPosition();
+
+        Assert.Equal(new Point(100, 300), shown);
+        Assert.True(form.Tray.IsHintShowing);
       }
     }
 

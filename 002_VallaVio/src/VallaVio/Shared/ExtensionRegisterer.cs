@@ -90,6 +90,8 @@ namespace VallaVio.Shared
         // Blocks the caller until the helper exits. The temp file is deleted afterwards, or right
         // after a failed start.
         process.WaitForExit();
+        // Success only when the helper exits with code 0.
+        return process.ExitCode == 0;
       }
       catch (Exception)
       {
@@ -97,11 +99,9 @@ namespace VallaVio.Shared
       }
       finally
       {
+        process.Dispose();
         File.Delete(tempFile);
       }
-      
-      // Success only when the helper exits with code 0.
-      return process.ExitCode == 0;
     }
 
     private string CreateDescription()

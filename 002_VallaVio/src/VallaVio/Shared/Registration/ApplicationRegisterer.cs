@@ -34,12 +34,11 @@ namespace VallaVio.Shared.Registration
       else
         flags |= RegistrationFlags.ViewX86;
 
-      string tempFileName = Path.GetTempFileName();
-
       // The whole application description, plus the flags as an integer attribute, travels to the
-      // helper through a temporary XML file.
+      // helper through a temporary XML file, made once the description is built.
       NanoXmlElement xml = app.Save("app");
       xml.AddAttribute("__flags", (int) flags);
+      string tempFileName = Path.GetTempFileName();
       new NanoXmlDocument(xml).WriteXml(tempFileName);
 
       // The helper executable is looked for next to the current application base directory.
@@ -62,6 +61,7 @@ namespace VallaVio.Shared.Registration
         process.Start();
         // The temp file must outlive the helper, so it is deleted only after WaitForExit.
         process.WaitForExit();
+        return ResolveExitCode(process.ExitCode);
       }
       catch(Exception ex)
       {
@@ -69,6 +69,7 @@ namespace VallaVio.Shared.Registration
       }
       finally
       {
+        process.Dispose();
         try
         {
           // A failed delete is ignored so cleanup never hides the registration result.
@@ -76,8 +77,6 @@ namespace VallaVio.Shared.Registration
         }
         catch { }
       }
-
-      return ResolveExitCode(process.ExitCode);
     }
 
     /// <summary>

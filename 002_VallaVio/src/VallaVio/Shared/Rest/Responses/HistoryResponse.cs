@@ -25,8 +25,11 @@ namespace VallaVio.Shared.Rest.Responses
       parameters.Add("branch", branch);
 
       var historyRes = RestApi.Instance.CallMethodGetAnonymous(METHOD_HISTORY, parameters);
-      if (historyRes.Status != RestResponseStatus.Ok || historyRes.StatusCode != HttpStatusCode.OK)
+      if (historyRes.Status != RestResponseStatus.Ok)
         return historyRes.CloneErrorResponse<HistoryResponse>();
+      // Another HTTP status with a parsed reply fails with the reply's "msg".
+      if (historyRes.StatusCode != HttpStatusCode.OK)
+        return new RestResponse<HistoryResponse>(RestResponseStatus.Failed, historyRes.Result.GetAttribute("msg"), historyRes.StatusCode);
 
       return new RestResponse<HistoryResponse>(historyRes.StatusCode, new HistoryResponse(historyRes.Result)); 
     }

@@ -64,8 +64,11 @@ namespace VallaVio.Shared.Rest.Responses
       }
 
       var lastVersionRes = RestApi.Instance.CallMethodGet(METHOD_VERSION, parameters);
-      if (lastVersionRes.Status != RestResponseStatus.Ok || lastVersionRes.StatusCode != HttpStatusCode.OK)
+      if (lastVersionRes.Status != RestResponseStatus.Ok)
         return lastVersionRes.CloneErrorResponse<VersionResponse>();
+      // Another HTTP status with a parsed reply fails with the reply's "msg".
+      if (lastVersionRes.StatusCode != HttpStatusCode.OK)
+        return new RestResponse<VersionResponse>(RestResponseStatus.Failed, lastVersionRes.Result.GetAttribute("msg"), lastVersionRes.StatusCode);
 
       return new RestResponse<VersionResponse>(lastVersionRes.StatusCode, new VersionResponse(lastVersionRes.Result)); 
     }
