@@ -130,10 +130,11 @@ namespace VallaVio.Shared.Wpf
         /// </summary>
         public void AddRange(IEnumerable<T> items)
         {
-            // With no listeners there is nothing to notify, so the copy of the items is skipped.
+            // With no collection listeners the copy of the items is skipped; Count still changes.
             if (CollectionChanged == null)
             {
                 innerList.AddRange(items);
+                OnPropertyChanged(nameof(Count));
                 return;
             }
 
@@ -251,6 +252,8 @@ namespace VallaVio.Shared.Wpf
             }
 
             EndUpdate();
+            if (itemsRemoved > 0)
+                OnPropertyChanged(nameof(Count));
             return itemsRemoved;
         }
         #endregion

@@ -121,12 +121,13 @@ namespace VallaVio.Shared.Wpf
 
             while (true)
             {
-                // Inline content elements are not visuals, so VisualTreeHelper cannot walk up from
-                // them. The walk follows their logical Parent until it reaches a visual.
-                if (parent is Inline)
+                // Content elements (inlines, paragraphs, flow documents) are not visuals, so
+                // VisualTreeHelper cannot walk up from them. The walk follows their logical Parent
+                // until it reaches a visual.
+                if (parent is FrameworkContentElement)
                 {
-                    Inline inline = (Inline)parent;
-                    parent = inline.Parent;
+                    FrameworkContentElement content = (FrameworkContentElement)parent;
+                    parent = content.Parent;
 
                     T res1 = parent as T;
                     if (res1 != null) return res1;

@@ -30,6 +30,7 @@ namespace VallaVio.Shared.Rest.WPF
     private bool isBusy = false;
     private bool doSendReport = true;
     private bool doRestart = true;
+    private bool isSending = false;
     private ObservableCollection<string> attachments = new ObservableCollection<string>();
 
     protected BaseReportViewModel(CrashReport report)
@@ -80,8 +81,11 @@ namespace VallaVio.Shared.Rest.WPF
         return;
 
       // Closing is cancelled first. The window closes only after a successful send or when the
-      // user gives up.
+      // user gives up. A close asked for while a send runs leaves that send to finish.
       e.Cancel = true;
+      if (isSending)
+        return;
+      isSending = true;
 
       // prevent problems with Invoke
       await Task.Yield();
@@ -96,7 +100,10 @@ namespace VallaVio.Shared.Rest.WPF
           break;
 
         if (!ShowSendError(error))
+        {
+          isSending = false;
           return;
+        }
       }
 
       doSendReport = false;
@@ -125,7 +132,7 @@ namespace VallaVio.Shared.Rest.WPF
       if (!DoSendReport || !e.Data.GetDataPresent(DataFormats.FileDrop))
         e.Effects = DragDropEffects.None;
       else
-        e.Effects = DragDropEffects.Move;
+        e.Effects = DragDropEffects.Copy;
     }
 
     private void Window_Drop(object sender, DragEventArgs e)

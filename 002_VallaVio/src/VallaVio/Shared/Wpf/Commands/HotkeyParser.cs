@@ -74,8 +74,9 @@ namespace VallaVio.Shared.Wpf.Commands {
 
       foreach (var x in buf) {
         // A failed parse resets key to None, so the key must be the last part. "Ctrl+S" works,
-        // while "S+Ctrl" ends with no key and throws.
-        if (!Enum.TryParse(x, true, out key) && !KEYS.TryGetValue(x, out key)) {
+        // while "S+Ctrl" ends with no key and throws. A digit is the top-row key: "1" is D1.
+        var name = x.Length == 1 && char.IsDigit(x[0]) ? "D" + x : x;
+        if (!Enum.TryParse(name, true, out key) && !KEYS.TryGetValue(x, out key)) {
           ModifierKeys modifier;
 
           if (Enum.TryParse(x, true, out modifier) || MODIFIERS.TryGetValue(x, out modifier))

@@ -16,7 +16,7 @@ namespace VallaVio.Shared.Wpf.TaskDialog {
 
     /// <summary>
     /// Subscribes to the model and points every button back at this view model; Window_Closed
-    /// undoes the button links so they don't keep this instance after the dialog ends.
+    /// undoes both so they don't keep this instance after the dialog ends.
     /// </summary>
     public TaskDialogViewModel(TaskDialog model, Window ownerWindow, TaskDialogButton acceptButton) {
       Model = model;
@@ -62,6 +62,7 @@ namespace VallaVio.Shared.Wpf.TaskDialog {
     }
 
     private void Window_Closed(object sender, EventArgs e) {
+      Model.PropertyChanged -= Model_PropertyChanged;
       foreach (TaskDialogButton button in Model.Buttons)
         button.ViewModel = null;
       Model.OnWindowClosed(this);
@@ -93,8 +94,8 @@ namespace VallaVio.Shared.Wpf.TaskDialog {
 
     /// <summary>
     /// Empty or whitespace text clears the block. With ParseHyperlinks off the text is set as is.
-    /// Otherwise every "http" starts a Hyperlink, and the plain text between links is kept as
-    /// separate runs.
+    /// Otherwise every "http" that starts an absolute address becomes a Hyperlink, and the plain
+    /// text between links is kept as separate runs.
     /// </summary>
     private void ProcessText(TextBlock textBlock, string text) {
       if (string.IsNullOrWhiteSpace(text)) {
@@ -117,11 +118,16 @@ namespace VallaVio.Shared.Wpf.TaskDialog {
         textBlock.Inlines.Add(text.Substring(position, index - position));
 
         var url = SeekHyperlinkEnd(text, ref index);
-        var link = new Hyperlink();
-        link.Inlines.Add(url);
-        link.NavigateUri = new Uri(url);
-        link.RequestNavigate += Link_RequestNavigate;
-        textBlock.Inlines.Add(link);
+        Uri uri;
+        if (Uri.TryCreate(url, UriKind.Absolute, out uri)) {
+          var link = new Hyperlink();
+          link.Inlines.Add(url);
+          link.NavigateUri = uri;
+          link.RequestNavigate += Link_RequestNavigate;
+          textBlock.Inlines.Add(link);
+        }
+        else
+          textBlock.Inlines.Add(url);
 
         position = index;
       }
