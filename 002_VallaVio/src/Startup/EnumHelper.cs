@@ -105,19 +105,20 @@ namespace Startup
 			foreach (FieldInfo memberInfo in typeof (T).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.GetField))
 			{
 				bool atLeastOne = false;
-				// Every member gets an entry, falling back to its name. Aliased members with equal
-				// values make Add throw.
+				// Every member gets an entry, falling back to its name. Of aliased members with
+				// equal values, the first declared one is kept.
 				T val = (T) memberInfo.GetValue(null);
 				foreach (Attribute attribute in memberInfo.GetCustomAttributes(true))
 				{
 					DescriptionAttribute attr = attribute as DescriptionAttribute;
 					if (attr != null)
 					{
-						dict.Add(val, attr.Description);
+						if (!dict.ContainsKey(val))
+							dict.Add(val, attr.Description);
 						atLeastOne = true;
 					}
 				}
-				if (!atLeastOne)
+				if (!atLeastOne && !dict.ContainsKey(val))
 					dict.Add(val, val.ToString());
 			}
 			return dict;

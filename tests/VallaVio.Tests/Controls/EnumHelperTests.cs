@@ -42,6 +42,10 @@ namespace VallaVio.Tests.Controls
       Assert.Equal("Read access, Execute", VallaVio.Shared.Enums.EnumHelper.GetFlagsDescription(Access.Read | Access.Execute));
       // HitTestResult has members that share a value (HTSIZE is HTGROWBOX).
       Assert.Equal("HTCLIENT", VallaVio.Shared.Enums.EnumHelper.GetEnumDescription(VallaVio.Shared.HitTestResult.HTCLIENT));
+      var hits = new ComboBox();
+      VallaVio.Shared.EnumHelper.FillCombobox(hits, VallaVio.Shared.HitTestResult.HTCLIENT);
+      Startup.EnumHelper.FillComboBox(hits, VallaVio.Shared.HitTestResult.HTCLIENT);
+      Assert.Equal("HTCLIENT", hits.SelectedItem.ToString());
     }
   }
 }

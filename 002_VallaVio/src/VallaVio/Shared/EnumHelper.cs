@@ -173,13 +173,14 @@ namespace VallaVio.Shared
           if (desc == null)
             continue;
           
-          // Throws if two members share a value or a member has several descriptions.
-          result.Add(point, desc.Description);
+          // Of members sharing a value, the first declared one is kept.
+          if (!result.ContainsKey(point))
+            result.Add(point, desc.Description);
           hasDesc = true;
         }
 
         // Members without a description are listed under their own name.
-        if (!hasDesc)
+        if (!hasDesc && !result.ContainsKey(point))
           result.Add(point, point.ToString());
       }
 
