@@ -126,9 +126,9 @@ namespace VallaVio.Registerer
         if (node.NodeType != XmlNodeType.Element)
           continue;
 
-        XmlElement el2 = (XmlElement)node;
+        XmlElement child = (XmlElement)node;
         if (node.Name == "verb")
-          client.Verbs.Add(LoadVerb(el2));
+          client.Verbs.Add(LoadVerb(child));
       }
 
       // A missing "protocols" attribute yields an empty string, so the client gets no protocols;
@@ -198,21 +198,21 @@ namespace VallaVio.Registerer
         if (node.NodeType != XmlNodeType.Element)
           continue;
 
-        XmlElement el2 = (XmlElement)node;
+        XmlElement child = (XmlElement)node;
         if (node.Name == "ext")
         {
-          FileExtension ext = LoadFileExtension(el2);
+          FileExtension ext = LoadFileExtension(child);
           ext.ProgId = pId;
           pId.Extensions.Add(ext);
         }
         else if (node.Name == "proto")
         {
-          Protocol proto = LoadProtocol(el2);
+          Protocol proto = LoadProtocol(child);
           proto.ProgId = pId;
           pId.Protocols.Add(proto);
         }
         else if (node.Name == "verb")
-          pId.Verbs.Add(LoadVerb(el2));
+          pId.Verbs.Add(LoadVerb(child));
       }
 
       return pId;

@@ -39,15 +39,14 @@ namespace VallaVio.Registerer
     }
 
     /// <summary>
-    /// The returned HRESULT is ignored. On failure p may stay 0, and the caller then gets null from
-    /// GetProcessById.
+    /// The returned HRESULT is ignored. On failure processId may stay 0, and the caller then gets
+    /// null from GetProcessById.
     /// </summary>
     public static uint RunUwpApp(string appUserModelId, string args = null)
     {
       ApplicationActivationManager aam = new ApplicationActivationManager();
-      uint p;
-      aam.ActivateApplication(appUserModelId, args, ActivateOptions.None, out p);
-      return p;
+      aam.ActivateApplication(appUserModelId, args, ActivateOptions.None, out uint processId);
+      return processId;
     }
   }
 }
