@@ -66,7 +66,7 @@ namespace Startup
 		/// <summary>
 		/// Shows the window at the place PositionAt gives for the point.
 		/// </summary>
-		public void A(Point p)
+		public void ShowAt(Point p)
 		{
 			Size size;
 			PositionAt(ref p, out size);
@@ -76,7 +76,7 @@ namespace Startup
 		/// <summary>
 		/// Moves the window to the place PositionAt gives for the point, shown or not.
 		/// </summary>
-		public void a(Point p)
+		public void MoveTo(Point p)
 		{
 			Size size;
 			PositionAt(ref p, out size);

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 
 namespace TrayIcons;
 
@@ -15,7 +14,6 @@ public class PointEventArgs:EventArgs{
 
 	private Point location;
 	
-	[SpecialName]
 	public Point GetLocation()
 	{
 		return location;

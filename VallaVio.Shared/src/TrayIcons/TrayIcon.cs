@@ -3,7 +3,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
@@ -36,7 +35,7 @@ public class TrayIcon : Component
     private static extern bool ShellNotifyIcon(NotifyIconMessage message, NotifyIconDataEx data);
 
     [DllImport("shell32.dll", EntryPoint = "Shell_NotifyIconGetRect", CharSet = CharSet.Auto)]
-    private static extern int ShellNotifyIconGetRect(ref NotifyIconIdentifier identifier, ref NativeMethods.CursorPosition rect);
+    private static extern int ShellNotifyIconGetRect(ref NotifyIconIdentifier identifier, ref NativeMethods.Rect rect);
 
     [DllImport("user32.dll", EntryPoint = "SetForegroundWindow", ExactSpelling = true, CharSet = CharSet.Auto)]
     [return: MarshalAs(UnmanagedType.Bool)]
@@ -132,12 +131,12 @@ public class TrayIcon : Component
         // Ids start at 1. The counter is not synchronised, so instances must be created on one
         // thread to keep ids unique.
         iconId = iconCounter = iconCounter + 1;
-        isVistaOrLater = OsVersion.a();
+        isVistaOrLater = OsVersion.IsVistaOrLater();
         // On newer systems the TaskbarCreated message is let through the window message filter;
         // otherwise an elevated process would never see it and could not re-add its icon.
-        if (OsVersion.a())
+        if (OsVersion.IsVistaOrLater())
         {
-            WindowMessageFilter.A(TaskbarCreatedMessage, MessageConstants.ck);
+            WindowMessageFilter.Change(TaskbarCreatedMessage, MessageConstants.MSGFLT_ADD);
         }
     }
 
@@ -321,157 +320,131 @@ public class TrayIcon : Component
 
     #region Event accessors
 
-    [SpecialName]
     public void AddBalloonClicked(EventHandler handler)
     {
         Events.AddHandler(BalloonClickedEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveBalloonClicked(EventHandler handler)
     {
         Events.RemoveHandler(BalloonClickedEvent, handler);
     }
 
-    [SpecialName]
     public void AddRightClick(EventHandler handler)
     {
         Events.AddHandler(RightClickEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveRightClick(EventHandler handler)
     {
         Events.RemoveHandler(RightClickEvent, handler);
     }
 
-    [SpecialName]
     public void AddHintShown(EventHandler<PointEventArgs> handler)
     {
         Events.AddHandler(HintShownEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveHintShown(EventHandler<PointEventArgs> handler)
     {
         Events.RemoveHandler(HintShownEvent, handler);
     }
 
-    [SpecialName]
     public void AddHintHidden(EventHandler handler)
     {
         Events.AddHandler(HintHiddenEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveHintHidden(EventHandler handler)
     {
         Events.RemoveHandler(HintHiddenEvent, handler);
     }
 
-    [SpecialName]
     public void AddHintMeasure(EventHandler<HintMeasureEventArgs> handler)
     {
         Events.AddHandler(HintMeasureEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveHintMeasure(EventHandler<HintMeasureEventArgs> handler)
     {
         Events.RemoveHandler(HintMeasureEvent, handler);
     }
 
-    [SpecialName]
     public void AddHintPaint(EventHandler<HintPaintEventArgs> handler)
     {
         Events.AddHandler(HintPaintEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveHintPaint(EventHandler<HintPaintEventArgs> handler)
     {
         Events.RemoveHandler(HintPaintEvent, handler);
     }
 
-    [SpecialName]
     public void AddBalloonHidden(EventHandler handler)
     {
         Events.AddHandler(BalloonHiddenEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveBalloonHidden(EventHandler handler)
     {
         Events.RemoveHandler(BalloonHiddenEvent, handler);
     }
 
-    [SpecialName]
     public void AddBalloonShown(EventHandler handler)
     {
         Events.AddHandler(BalloonShownEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveBalloonShown(EventHandler handler)
     {
         Events.RemoveHandler(BalloonShownEvent, handler);
     }
 
-    [SpecialName]
     public void AddMouseClick(MouseEventHandler handler)
     {
         Events.AddHandler(MouseClickEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveMouseClick(MouseEventHandler handler)
     {
         Events.RemoveHandler(MouseClickEvent, handler);
     }
 
-    [SpecialName]
     public void AddMouseDoubleClick(MouseEventHandler handler)
     {
         Events.AddHandler(MouseDoubleClickEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveMouseDoubleClick(MouseEventHandler handler)
     {
         Events.RemoveHandler(MouseDoubleClickEvent, handler);
     }
 
-    [SpecialName]
     public void AddMouseDown(MouseEventHandler handler)
     {
         Events.AddHandler(MouseDownEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveMouseDown(MouseEventHandler handler)
     {
         Events.RemoveHandler(MouseDownEvent, handler);
     }
 
-    [SpecialName]
     public void AddMouseMove(MouseEventHandler handler)
     {
         Events.AddHandler(MouseMoveEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveMouseMove(MouseEventHandler handler)
     {
         Events.RemoveHandler(MouseMoveEvent, handler);
     }
 
-    [SpecialName]
     public void AddMouseUp(MouseEventHandler handler)
     {
         Events.AddHandler(MouseUpEvent, handler);
     }
 
-    [SpecialName]
     public void RemoveMouseUp(MouseEventHandler handler)
     {
         Events.RemoveHandler(MouseUpEvent, handler);
@@ -528,7 +501,7 @@ public class TrayIcon : Component
             hintWindow = new HintWindow(IntPtr.Zero, this);
         }
 
-        hintWindow.A(hintLocation = new Point(x, y));
+        hintWindow.ShowAt(hintLocation = new Point(x, y));
     }
 
     private void OnHintHide()
@@ -1053,7 +1026,7 @@ public class TrayIcon : Component
     /// </summary>
     public Point GetIconPosition()
     {
-        if (!OsVersion.B())
+        if (!OsVersion.IsWindows7OrLater())
         {
             return Cursor.Position;
         }
@@ -1063,9 +1036,9 @@ public class TrayIcon : Component
         identifier.Size = (uint)Marshal.SizeOf(typeof(NotifyIconIdentifier));
         identifier.WindowHandle = ownerForm.Handle;
         identifier.Id = (uint)iconId;
-        var rect = new NativeMethods.CursorPosition();
+        var rect = new NativeMethods.Rect();
         ShellNotifyIconGetRect(ref identifier, ref rect);
-        return new Point(rect.hv, rect.hW);
+        return new Point(rect.left, rect.top);
     }
 
     public void SetIconFocus()
@@ -1086,7 +1059,7 @@ public class TrayIcon : Component
             return;
         }
 
-        hintWindow.a(hintLocation);
+        hintWindow.MoveTo(hintLocation);
     }
 
     /// <summary>
