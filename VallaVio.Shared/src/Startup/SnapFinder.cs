@@ -23,11 +23,11 @@ namespace Startup
         /// not contain it. The distance is the gap from the point to the candidate's facing edge
         /// and must be above zero. On equal distance, the earlier item in the list wins.
         /// </summary>
-        public Snappable FindNearestFromPoint(Point p, SnapDirection neighbour)
+        public Snappable FindNearestFromPoint(Point p, SnapDirection direction)
         {
             Snappable ret = null;
             int best = 0;
-            switch (neighbour)
+            switch (direction)
             {
                 case SnapDirection.Down:
                     foreach (Snappable entry in _entries)
@@ -121,22 +121,22 @@ namespace Startup
         /// Возвращает ближайший в указанном направлении элемент относительно указанного
         /// </summary>
         /// <param name="entry">Элемент, относительно которого ищется ближайший</param>
-        /// <param name="neighbour">Направление поиска</param>
+        /// <param name="direction">Направление поиска</param>
         /// <returns>ближайший в указанном направлении элемент</returns>
-        public Snappable FindNeighbor(Snappable entry, SnapDirection neighbour)
+        public Snappable FindNeighbor(Snappable entry, SnapDirection direction)
         {
             // entry must not be null and is excluded by reference. Candidates must overlap its
             // extent across the direction, touching edges included. The gap between facing edges
             // must be positive, so overlapping or touching items are never chosen. Ties on the gap
             // go to the item whose center is closest on the other axis, then to the earlier one.
             Snappable ret = null;
-            int best = 0, bestY = 0;
+            int best = 0, bestCenterOffset = 0;
 
             Rectangle entRect = entry.Bounds;
             // Centers use integer halves, so a 5-pixel-wide entry at X 10 has its center at X 12.
             Point entCenter = new Point(entRect.X + entRect.Width/2, entRect.Y + entRect.Height/2);
 
-            switch (neighbour)
+            switch (direction)
             {
                 case SnapDirection.Left:
                     foreach (Snappable ent in _entries)
@@ -150,14 +150,14 @@ namespace Startup
                             continue;
 
                         int dist = entRect.Left - r.Right; // Should be positive
-                        int distYLocal = r.Y + r.Height/2 - entCenter.Y;
-                        if (distYLocal < 0) distYLocal = -distYLocal;
+                        int centerOffset = r.Y + r.Height/2 - entCenter.Y;
+                        if (centerOffset < 0) centerOffset = -centerOffset;
 
                         if (dist > 0)
-                            if (ret == null || dist < best || (dist == best && distYLocal < bestY))
+                            if (ret == null || dist < best || (dist == best && centerOffset < bestCenterOffset))
                             {
                                 best = dist;
-                                bestY = distYLocal;
+                                bestCenterOffset = centerOffset;
                                 ret = ent;
                             }
                     }
@@ -177,14 +177,14 @@ namespace Startup
                         // candidates at 10 whose centers are 5 and 20 pixels off vertically, the
                         // 5-pixel one wins.
                         int dist = r.Left - entRect.Right; // Should be positive
-                        int distYLocal = r.Y + r.Height / 2 - entCenter.Y;
-                        if (distYLocal < 0) distYLocal = -distYLocal;
+                        int centerOffset = r.Y + r.Height / 2 - entCenter.Y;
+                        if (centerOffset < 0) centerOffset = -centerOffset;
 
                         if (dist > 0)
-                            if (ret == null || dist < best || (dist == best && distYLocal < bestY))
+                            if (ret == null || dist < best || (dist == best && centerOffset < bestCenterOffset))
                             {
                                 best = dist;
-                                bestY = distYLocal;
+                                bestCenterOffset = centerOffset;
                                 ret = ent;
                             }
                     }
@@ -201,16 +201,14 @@ namespace Startup
                             continue;
 
                         int dist = entRect.Y - r.Bottom; // Should be positive
-                        // For Up and Down, distYLocal holds the horizontal center offset despite
-                        // its name.
-                        int distYLocal = r.X + r.Width / 2 - entCenter.X;
-                        if (distYLocal < 0) distYLocal = -distYLocal;
+                        int centerOffset = r.X + r.Width / 2 - entCenter.X;
+                        if (centerOffset < 0) centerOffset = -centerOffset;
 
                         if (dist > 0)
-                            if (ret == null || dist < best || (dist == best && distYLocal < bestY))
+                            if (ret == null || dist < best || (dist == best && centerOffset < bestCenterOffset))
                             {
                                 best = dist;
-                                bestY = distYLocal;
+                                bestCenterOffset = centerOffset;
                                 ret = ent;
                             }
                     }
@@ -227,14 +225,14 @@ namespace Startup
                             continue;
 
                         int dist = r.Top - entRect.Bottom; // Should be positive
-                        int distYLocal = r.X + r.Width / 2 - entCenter.X;
-                        if (distYLocal < 0) distYLocal = -distYLocal;
+                        int centerOffset = r.X + r.Width / 2 - entCenter.X;
+                        if (centerOffset < 0) centerOffset = -centerOffset;
 
                         if (dist > 0)
-                            if (ret == null || dist < best || (dist == best && distYLocal < bestY))
+                            if (ret == null || dist < best || (dist == best && centerOffset < bestCenterOffset))
                             {
                                 best = dist;
-                                bestY = distYLocal;
+                                bestCenterOffset = centerOffset;
                                 ret = ent;
                             }
                     }

@@ -19,7 +19,7 @@ namespace VallaVio.Shared
     private String command = "open";
 
     private readonly List<ExtensionRegistererItem> extensions = new List<ExtensionRegistererItem>();
-    private readonly List<ExtensionRegistererItem> protcols = new List<ExtensionRegistererItem>();
+    private readonly List<ExtensionRegistererItem> protocols = new List<ExtensionRegistererItem>();
 
     public ExtensionRegisterer(String companyLong, String companyShort, String appLong, String appShort)
     {
@@ -66,7 +66,7 @@ namespace VallaVio.Shared
 
     public IList<ExtensionRegistererItem> Protcols
     {
-      get { return protcols; }
+      get { return protocols; }
     }
 
     public bool Do()
@@ -127,7 +127,7 @@ namespace VallaVio.Shared
         element.AddAttribute("desc", item.Description);
       }
 
-      foreach (var item in protcols)
+      foreach (var item in protocols)
       {
         var element = root.AppendChild(new NanoXmlElement("proto"));
         element.AddAttribute("value", item.Ext);

@@ -178,7 +178,7 @@ namespace VallaVio.Shared.Controls
       // smallR is a fraction of the outer radius. With Width 32 and 0.6, the outer radius is 16
       // and the inner radius is 9.6.
       float smallRadius = rect.Width / 2f * smallR;
-      float bigRaius = rect.Width / 2f;
+      float bigRadius = rect.Width / 2f;
 
       PointF center = new PointF(rect.X + rect.Width / 2f, rect.Y + rect.Height / 2f);
       PointF[] points = new PointF[npoints];
@@ -187,7 +187,7 @@ namespace VallaVio.Shared.Controls
       bool small = false;
       for (int i = 0; i < npoints; i++)
       {
-        points[i] = GetRadialPoint(center, currentAngle, small ? smallRadius : bigRaius);
+        points[i] = GetRadialPoint(center, currentAngle, small ? smallRadius : bigRadius);
 
         currentAngle += step;
         small = !small;

@@ -163,17 +163,17 @@ namespace VallaVio.Shared.Rest
          // false means no pair has been written yet, so the first pair gets '?' and each later
          // pair gets '&'. For example, "check" with {a:"1", b:"x y"} gives SERVER_URL +
          // "check?a=1&b=x%20y". Only values are escaped; keys are appended as given.
-         bool first = false;
+         bool pairWritten = false;
 
          if (args != null)
             foreach (KeyValuePair<string, string> pair in args)
             {
-               uri.Append(first ? '&' : '?');
+               uri.Append(pairWritten ? '&' : '?');
                uri.Append(pair.Key);
                uri.Append('=');
                uri.Append(Uri.EscapeDataString(pair.Value));
 
-               first = true;
+               pairWritten = true;
             }
          
          return uri.ToString();

@@ -72,8 +72,8 @@ namespace VallaVio.Shared.Wpf
             if ((flags & WindowLongFlags.Maximize) != 0) windowStyle |= User32.WindowStyles.WS_MAXIMIZEBOX;
             else windowStyle &= ~User32.WindowStyles.WS_MAXIMIZEBOX;
 
-            if ((flags & WindowLongFlags.Minimize) != 0) windowStyle |= User32.WindowStyles.WS_GROUP;
-            else windowStyle &= ~User32.WindowStyles.WS_GROUP;
+            if ((flags & WindowLongFlags.Minimize) != 0) windowStyle |= User32.WindowStyles.WS_MINIMIZEBOX;
+            else windowStyle &= ~User32.WindowStyles.WS_MINIMIZEBOX;
 
             if ((flags & WindowLongFlags.SystemMenu) != 0) windowStyle |= User32.WindowStyles.WS_SYSMENU;
             else windowStyle &= ~User32.WindowStyles.WS_SYSMENU;

@@ -18,22 +18,22 @@ namespace VallaVio.Shared.Rest.WPF
     {
       // Describes what Window_Closed will do for this crash type, so the Close button names the
       // real outcome.
-      string noRerty;
+      string noRetry;
       switch (Report.CrashType)
       {
         case CrashType.Terminate:
-          noRerty = "Exit application";
+          noRetry = "Exit application";
           break;
 
         case CrashType.AllowRestart:
           if (DoRestart)
-            noRerty = "Restart application";
+            noRetry = "Restart application";
           else
-            noRerty = "Exit application";
+            noRetry = "Exit application";
           break;
 
         default:
-          noRerty = "Close reporter";
+          noRetry = "Close reporter";
           break;
       }
 
@@ -54,7 +54,7 @@ namespace VallaVio.Shared.Rest.WPF
           new TaskDialogButton
           {
             Text = "Close",
-            Details = noRerty + " without sending the report",
+            Details = noRetry + " without sending the report",
             Result = TaskDialogResult.Close
           },
           new TaskDialogButton
