@@ -51,10 +51,9 @@ namespace Startup
 					TAttr customAttribute = attribute as TAttr;
 					if (customAttribute == null)
 						continue;
-					T obj = (T) fieldInfo.GetValue(null);
 					// Add throws when two members share a value or one member carries the
 					// attribute twice.
-					ret.Add(obj, customAttribute);
+					ret.Add((T) fieldInfo.GetValue(null), customAttribute);
 				}
 			return ret;
 		}

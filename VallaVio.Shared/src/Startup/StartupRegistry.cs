@@ -16,4 +16,4 @@ key.DeleteValue(name,false);key.Close();return true;}
 /// Opened read-only, since only a lookup is needed.
 /// </summary>
 public static bool HasStartupEntry(string name){RegistryKey key=Registry.CurrentUser.OpenSubKey(RunKeyPath);if(key==null){return false;}
-bool exists=!(key.GetValue(name)==null);key.Close();return exists;}}
+bool exists=key.GetValue(name)!=null;key.Close();return exists;}}

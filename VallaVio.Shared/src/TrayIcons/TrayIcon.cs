@@ -130,7 +130,7 @@ public class TrayIcon : Component
     {
         // Ids start at 1. The counter is not synchronised, so instances must be created on one
         // thread to keep ids unique.
-        iconId = iconCounter = iconCounter + 1;
+        iconId = ++iconCounter;
         isVistaOrLater = OsVersion.IsVistaOrLater();
         // On newer systems the TaskbarCreated message is let through the window message filter;
         // otherwise an elevated process would never see it and could not re-add its icon.
@@ -623,7 +623,7 @@ public class TrayIcon : Component
         // Fire double-click first
         if (clicks == 2)
         {
-            OnMouseDoubleClick(new MouseEventArgs(buttons, 0x02, 0, 0, 0));
+            OnMouseDoubleClick(new MouseEventArgs(buttons, 2, 0, 0, 0));
             doubleClicked = true;
         }
 

@@ -53,15 +53,15 @@ namespace VallaVio.Shared.Controls {
       // returns false before this check is reached.
       if (rendererCheckboxIdle == null) {
         try {
-          rendererCheckboxIdle = new VisualStyleRenderer("Button", 3, 1);
-          rendererCheckboxIdleDisabled = new VisualStyleRenderer("Button", 3, 4);
-          rendererCheckboxIdleHover = new VisualStyleRenderer("Button", 3, 2);
-          rendererCheckboxChecked = new VisualStyleRenderer("Button", 3, 5);
-          rendererCheckboxCheckedDisabled = new VisualStyleRenderer("Button", 3, 8);
-          rendererCheckboxCheckedHover = new VisualStyleRenderer("Button", 3, 6);
-          rendererCheckboxMixed = new VisualStyleRenderer("Button", 3, 9);
-          rendererCheckboxMixedDisabled = new VisualStyleRenderer("Button", 3, 12);
-          rendererCheckboxMixedHover = new VisualStyleRenderer("Button", 3, 10);
+          rendererCheckboxIdle = new VisualStyleRenderer("Button", 3, (int)CheckBoxState.UncheckedNormal);
+          rendererCheckboxIdleDisabled = new VisualStyleRenderer("Button", 3, (int)CheckBoxState.UncheckedDisabled);
+          rendererCheckboxIdleHover = new VisualStyleRenderer("Button", 3, (int)CheckBoxState.UncheckedHot);
+          rendererCheckboxChecked = new VisualStyleRenderer("Button", 3, (int)CheckBoxState.CheckedNormal);
+          rendererCheckboxCheckedDisabled = new VisualStyleRenderer("Button", 3, (int)CheckBoxState.CheckedDisabled);
+          rendererCheckboxCheckedHover = new VisualStyleRenderer("Button", 3, (int)CheckBoxState.CheckedHot);
+          rendererCheckboxMixed = new VisualStyleRenderer("Button", 3, (int)CheckBoxState.MixedNormal);
+          rendererCheckboxMixedDisabled = new VisualStyleRenderer("Button", 3, (int)CheckBoxState.MixedDisabled);
+          rendererCheckboxMixedHover = new VisualStyleRenderer("Button", 3, (int)CheckBoxState.MixedHot);
 
           rendererColumnIdle = new VisualStyleRenderer("Explorer::Header", 1, 1);
           rendererColumnHovered = new VisualStyleRenderer("Explorer::Header", 1, 2);

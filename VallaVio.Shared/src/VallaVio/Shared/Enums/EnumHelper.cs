@@ -140,7 +140,7 @@ namespace VallaVio.Shared.Enums
 
       public FlagsCachedValue(FieldInfo field): base(field)
       {
-        bitsCount = (int) NumberOfSetBits((long) value);
+        bitsCount = (int) NumberOfSetBits(value);
       }
     }
 

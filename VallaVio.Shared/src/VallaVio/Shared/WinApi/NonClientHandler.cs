@@ -207,7 +207,7 @@ namespace VallaVio.Shared.WinApi {
     }
 
     private static Point PointFromLParam(IntPtr lParam) {
-      int value = unchecked((int)lParam.ToInt64());
+      int value = (int)lParam.ToInt64();
       return new Point((short)(value & 0xFFFF), (short)((value >> 16) & 0xFFFF));
     }
 
