@@ -194,8 +194,8 @@ namespace VallaVio.Shared.Rest.WinForms
 
       // The post runs off the UI thread; results come back through Context.Post because controls
       // may only be touched on the UI thread.
-      Thread tr = new Thread(SendReportThreadProc);
-      tr.Start(builder);
+      Thread thread = new Thread(SendReportThreadProc);
+      thread.Start(builder);
     }
 
     /// <summary>

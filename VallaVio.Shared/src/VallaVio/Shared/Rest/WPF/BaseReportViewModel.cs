@@ -179,25 +179,23 @@ namespace VallaVio.Shared.Rest.WPF
       if (attachments.Contains(path))
         return "File is already attached.";
 
-      FileInfo info;
       long length;
 
       try
       {
-        info = new FileInfo(path);
-        length = info.Length;
+        length = new FileInfo(path).Length;
       }
       catch (Exception e)
       {
         return e.Message;
       }
 
-      long r = filesSize + length;
-      if (r > MAX_SIZE)
+      long newSize = filesSize + length;
+      if (newSize > MAX_SIZE)
         return "File is too large to be attached.";
 
-      // r never exceeds MAX_SIZE here, so the cast to int cannot overflow.
-      filesSize = (int)r;
+      // newSize never exceeds MAX_SIZE here, so the cast to int cannot overflow.
+      filesSize = (int)newSize;
       OnPropertyChanged(nameof(FilesSize));
 
       attachments.Add(path);
