@@ -1,13 +1,11 @@
 using System;
 using System.ComponentModel;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using VallaVio.Shared.WinApi;
-using VallaVio.Shared.Wpf.Commands;
 using VallaVio.Shared.Wpf.TaskDialog;
 
 namespace VallaVio.Shared.Wpf.TaskDialog {
