@@ -134,7 +134,7 @@ public class TrayIcon : Component
         isVistaOrLater = OsVersion.IsVistaOrLater();
         // On newer systems the TaskbarCreated message is let through the window message filter;
         // otherwise an elevated process would never see it and could not re-add its icon.
-        if (OsVersion.IsVistaOrLater())
+        if (isVistaOrLater)
         {
             WindowMessageFilter.Change(TaskbarCreatedMessage, MessageConstants.MSGFLT_ADD);
         }
